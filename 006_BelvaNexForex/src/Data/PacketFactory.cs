@@ -1,0 +1,7 @@
+namespace BelvaNex.Forex.Data
+{
+    /// <summary>
+    /// Creates new instance of packet
+    /// </summary>
+    public delegate Packet PacketFactory();
+}

@@ -1,0 +1,19 @@
+using SmartOrders.ViewModel.BindingModels;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using SmartOrders.Config.Helpers;
+using SmartOrders.UI.ViewModels;
+using SmartOrders.Utils;
+
+namespace SmartOrders.UI.Views.Controls
+{
+    /// <summary>
+    /// Layout variants for child views; Default is the zero value.
+    /// </summary>
+    public enum LayoutMode
+    {
+        Default,
+        Preview,
+        Mailbox
+    }
+}
