@@ -13,7 +13,7 @@ namespace BelvaNex.Forex.Collections
         {
             // This extension throws for null, unlike calling a member on a null receiver where the
             // failure would be a NullReferenceException.
-            ArgumentNullException.ThrowIfNull(blockingCollection);
+            if (blockingCollection == null) throw new ArgumentNullException(nameof(blockingCollection));
 
             T dequeuedObj;
 

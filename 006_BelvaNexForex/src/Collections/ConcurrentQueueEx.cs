@@ -10,7 +10,7 @@ namespace BelvaNex.Forex.Collections
         /// </summary>
         public static void Clear<T>(this ConcurrentQueue<T> concurrentQueue)
         {
-            ArgumentNullException.ThrowIfNull(concurrentQueue);
+            if (concurrentQueue == null) throw new ArgumentNullException(nameof(concurrentQueue));
 
             T dequeuedObj;
 

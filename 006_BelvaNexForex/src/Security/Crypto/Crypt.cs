@@ -18,7 +18,7 @@ namespace BelvaNex.Forex.Security.Crypto
 
 		public void LoadKey(string keyPath)
 		{
-			ArgumentNullException.ThrowIfNull(keyPath, nameof(keyPath));
+			if (keyPath == null) throw new ArgumentNullException(nameof(keyPath));
 
             var file = new FileInfo(keyPath);
             if (!file.Exists) throw new IOException(keyPath + " file does not exist");
@@ -47,8 +47,8 @@ namespace BelvaNex.Forex.Security.Crypto
 
 		public void LoadKey(byte[] key, byte[] iv)
 		{
-			ArgumentNullException.ThrowIfNull(key, nameof(key));
-			ArgumentNullException.ThrowIfNull(iv, nameof(iv));
+			if (key == null) throw new ArgumentNullException(nameof(key));
+			if (iv == null) throw new ArgumentNullException(nameof(iv));
 
 			lock(mutex)
 			{
@@ -60,7 +60,7 @@ namespace BelvaNex.Forex.Security.Crypto
 
 		public string DecryptBase64(string base64, Encoding encoding)
 		{
-			ArgumentNullException.ThrowIfNull(base64, nameof(base64));
+			if (base64 == null) throw new ArgumentNullException(nameof(base64));
 
 			if (aes == null) throw new InvalidOperationException("Aes has not been loaded");
 
@@ -73,7 +73,7 @@ namespace BelvaNex.Forex.Security.Crypto
 
 		public string EncryptToBase64(string data, Encoding encoding)
 		{
-			ArgumentNullException.ThrowIfNull(data, nameof(data));
+			if (data == null) throw new ArgumentNullException(nameof(data));
 
 			if (aes == null) throw new InvalidOperationException("Aes has not been loaded");
 
