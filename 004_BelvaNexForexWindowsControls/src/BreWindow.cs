@@ -8,6 +8,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using BelvaNex.NativeLib;
+using Structures = BelvaNex.NativeLib.Structures;
 
 #pragma warning disable CS0618 // Type or member is obsolete
 namespace BelvaNex.Forex.Windows.Controls

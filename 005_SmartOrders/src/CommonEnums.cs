@@ -201,7 +201,8 @@ namespace SmartOrders.Enums
     public enum MessageReceiver
     {
         ViewModel,
-        OrderManager
+        OrderManager,
+        Window
     }
 
     public enum OrderCondition

@@ -1,5 +1,4 @@
 using System;
-using MT4_TO_DOM;
 using SmartOrders.CommandResults;
 using SmartOrders.Config;
 using SmartOrders.MT4;

@@ -1,4 +1,3 @@
-using MT4_TO_DOM;
 using SmartOrders.Config;
 
 namespace SmartOrders

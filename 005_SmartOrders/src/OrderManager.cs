@@ -1,4 +1,3 @@
-using MT4_TO_DOM;
 using System;
 using System.Collections.Generic;
 

@@ -502,7 +502,7 @@ namespace SmartOrders.Domain
                 User32.SetWindowLongPtr(
                     chartHandle,
                     GetWindowLongIndex.GWL_STYLE,
-                    (nint)(WindowStyles.WS_CHILD | WindowStyles.WS_VISIBLE | WindowStyles.WS_CLIPCHILDREN));
+                    (nint)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren));
                 
                 log.Debug("Creating pin view");
                 
@@ -683,7 +683,7 @@ namespace SmartOrders.Domain
 
             log.Debug<string, int>("Undocking chart. Name: {0}. ChartHandle: {1:X}", instrumentName, chartHandle.ToInt32());
 
-            nint style = (nint)(WindowStyles.WS_CLIPSIBLINGS | WindowStyles.WS_CLIPCHILDREN | WindowStyles.WS_VISIBLE | WindowStyles.WS_OVERLAPPEDWINDOW);
+            nint style = (nint)(WindowStyles.ClipSiblings | WindowStyles.ClipChildren | WindowStyles.Visible | WindowStyles.OverlappedWindow);
             User32.SetParent(chartHandle, IntPtr.Zero);
             User32.SetWindowLongPtr(chartHandle, GetWindowLongIndex.GWL_STYLE, style);
             User32.ShowWindow(windowHandle, ShowWindowCommand.Hide);
@@ -708,7 +708,7 @@ namespace SmartOrders.Domain
 				
                 log.Debug<string, int>("Docking chart. Name: {0}. ChartHandle: {1:X}", instrumentName, chartHandle.ToInt32());
 
-                nint style = (nint)(WindowStyles.WS_CHILD | WindowStyles.WS_VISIBLE | WindowStyles.WS_CLIPCHILDREN);
+                nint style = (nint)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren);
                 User32.SetParent(chartHandle, parent);
                 User32.SetWindowLongPtr(chartHandle, GetWindowLongIndex.GWL_STYLE, style);
                 User32.ShowWindow(windowHandle, ShowWindowCommand.Show);

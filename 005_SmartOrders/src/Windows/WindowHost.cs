@@ -51,12 +51,12 @@ namespace SmartOrders.Windows
             string windowTitle = "[" + instrumentName + "]";
             // The style value is truncated to 32 bits, matching the int taken by CreateMDIWindowW.
             WindowStyles style = (WindowStyles)(int)User32.GetWindowLongPtr(mdiChildHandle, GetWindowLongIndex.GWL_STYLE);
-            style = style & ~WindowStyles.WS_MAXIMIZEBOX;
-            style = style & ~WindowStyles.WS_MINIMIZEBOX;
-            style = style & ~WindowStyles.WS_SIZEFRAME;
-            style = style & ~WindowStyles.WS_SYSMENU;
-            style = style & ~WindowStyles.WS_CAPTION;
-            style = style & ~WindowStyles.WS_MAXIMIZE;
+            style = style & ~WindowStyles.MaximizeBox;
+            style = style & ~WindowStyles.MinimizeBox;
+            style = style & ~WindowStyles.SizeBox;
+            style = style & ~WindowStyles.SysMenu;
+            style = style & ~WindowStyles.Caption;
+            style = style & ~WindowStyles.Maximize;
 
             // Window handle h is subclassed immediately so its messages are intercepted before the
             // WPF host is created in it.
@@ -94,7 +94,7 @@ namespace SmartOrders.Windows
                 WindowClassStyle = (int)ClassStyles.CS_DBLCLKS,
                 ExtendedWindowStyle = 0,
                 ParentWindow = parentHandle,
-                WindowStyle = unchecked((int)(WindowStyles.WS_CHILDWINDOW | WindowStyles.WS_VISIBLE | WindowStyles.WS_CLIPSIBLINGS | WindowStyles.WS_CLIPCHILDREN)), // no border style
+                WindowStyle = unchecked((int)(WindowStyles.ChildWindow | WindowStyles.Visible | WindowStyles.ClipSiblings | WindowStyles.ClipChildren)), // no border style
                 UsesPerPixelOpacity = true,
                 AcquireHwndFocusInMenuMode = true,
                 AdjustSizingForNonClientArea = true,
