@@ -36,6 +36,8 @@ namespace BelvaNex.Forex.Windows.Controls
             Title = caption;
             tbText.Text = text;
             InitButtons(button, defaultResult);
+            // The icons are looked up in BreDialogBox.Resources, so it is assigned before SetIcon.
+            Resources = BreDialogBox.Resources;
             SetIcon(icon);
             SetLayoutVisibility(isMarqueeProgresBar, icon);
         }

@@ -19,7 +19,7 @@ namespace BelvaNex.Forex.Windows.Controls
 			var box = d as PasswordBox;
 
 			// Changes are ignored unless BindPassword is set on the same element.
-			if (d is null || (bool)d.GetValue(BindPassword) == false)
+			if (box is null || (bool)d.GetValue(BindPassword) == false)
 			{
 				return;
 			}
