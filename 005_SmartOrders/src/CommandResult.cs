@@ -159,7 +159,7 @@ namespace SmartOrders
                                 break;
                             case CommandOrderResult.Error:
                                 shortDescription = string.Format("Zlecenie oczekujące nie zostało otwarte");
-                                longDescription = string.Format("Błąd - " + result.Comment);
+                                longDescription = string.Format("Błąd - {0}", result.Comment);
                                 success = false;
                                 break;
                         }
@@ -177,7 +177,7 @@ namespace SmartOrders
                             // it is reported as an error.
                             case CommandOrderResult.OpenOKModifyError:
                                 shortDescription = string.Format("Zlecenie nie zostało zmodyfikowane");
-                                longDescription = string.Format("Błąd - " + result.Comment);
+                                longDescription = string.Format("Błąd - {0}", result.Comment);
                                 success = false;
                                 break;
                         }
