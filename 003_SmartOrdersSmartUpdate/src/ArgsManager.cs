@@ -40,7 +40,7 @@ namespace SmartOrders.SmartUpdate
         {
             // Lista do przechowania parametrów uruchomieniowych
             parameters = new StringDictionary();
-            Regex Spliter = new Regex("^-{1,2}|^/",
+            Regex Spliter = new Regex(@"^-{1,2}|^/|(?<=^(?:-{1,2}|/)\w+)[=:]",
                                        RegexOptions.IgnoreCase | RegexOptions.Compiled);
             Regex Remover = new Regex("^['\"]?(.*?)['\"]?$",
                           RegexOptions.IgnoreCase | RegexOptions.Compiled);

@@ -44,7 +44,7 @@ namespace SmartOrders.SmartUpdate.Forms
                 (t) =>
                 {
                     this.Close();
-                    var ex = t.Exception;
+                    if (t.Exception != null) smartUpdateConfig.UpdateResult = UpdateResult.Failed;
                 },
                 System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
             );

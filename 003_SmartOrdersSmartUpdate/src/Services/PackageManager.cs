@@ -233,7 +233,7 @@ namespace SmartOrders.SmartUpdate.Services
                         if (File.Exists(filePath))
                         {
                             var fileName = Path.GetFileName(filePath);
-                            var entryName = Path.Combine(filePath.Replace(fileName, string.Empty).Replace(substringToReplace, string.Empty), fileName);
+                            var entryName = Path.Combine(filePath.Replace(fileName, string.Empty).Replace(substringToReplace, string.Empty).TrimStart('\\', '/'), fileName);
 
                             archive.CreateEntryFromFile(filePath, entryName);
                         }
