@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
-using SmartOrders.UI.Resources.Language;
 
 namespace SmartOrders.UI.Converters
 {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
-using SmartOrders.UI.Resources.Language;
 
 namespace SmartOrders.UI.Converters
 {

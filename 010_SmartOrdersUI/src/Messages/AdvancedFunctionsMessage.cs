@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Forex_Strategy_Builder.Common;
 using SmartOrders.Config;
-using SmartOrders.Interfaces;
 
 namespace SmartOrders.UI.Messages
 {

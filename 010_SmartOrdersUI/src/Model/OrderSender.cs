@@ -4,8 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using NLog;
 using SmartOrders.Config;
 using SmartOrders.MT4;
-using SmartOrders.UI.Configuration;
-using SmartOrders.UI.Managers;
 using SmartOrders.UI.Messages;
 using SmartOrders.UI.ViewModels;
 

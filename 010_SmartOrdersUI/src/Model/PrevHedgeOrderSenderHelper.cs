@@ -2,8 +2,6 @@ using System.Windows;
 using CommunityToolkit.Mvvm.Messaging;
 using NLog;
 using SmartOrders.MT4;
-using SmartOrders.UI.Configuration;
-using SmartOrders.UI.Managers;
 using SmartOrders.UI.Messages;
 using SmartOrders.UI.ViewModels;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using SmartOrders.MT4;
-using SmartOrders.UI.Managers;
 
 namespace SmartOrders.UI.Model
 {

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using SmartOrders.UI.Managers;
 using SmartOrders.UI.Model;
 using SmartOrders.UI.ViewModels;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using NLog;
-using SmartOrders.WindowsApp;
 using CommunityToolkit.Mvvm.Input;
 using SmartOrders.UI.Messages;
 using BelvaNex.Forex.Windows.Controls;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DoM.ProxyBridge.Data;
 using NLog;
-using SmartOrders.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using System;
-using SmartOrders.WindowsApp;
 using System.Linq.Expressions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;

@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using BelvaNex.Forex.Windows.Controls;
-using BelvaNex.Forex.Windows.Interop;
 using NLog;
-using SmartOrders.UI.Clients;
-using SmartOrders.UI.Commands;
 using SmartOrders.UI.Messages;
 using SmartOrders.UI.ViewModels;
 using SmartOrders.UI.Views.Controls;

@@ -1,10 +1,6 @@
 using SmartOrders.MT4;
-using SmartOrders.UI.Configuration;
-using SmartOrders.UI.Managers;
 using SmartOrders.UI.Model;
-using SmartOrders.UI.Modules;
 using CommunityToolkit.Mvvm.Messaging;
-using SmartOrders.UI.Ipc;
 
 namespace SmartOrders.UI.ViewModels.Mocks
 {

@@ -3,11 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SmartOrders.MT4;
-using SmartOrders.UI.Configuration;
 using SmartOrders.UI.Model;
-using SmartOrders.UI.Modules;
-using SmartOrders.UI.Utils;
-using Constants = SmartOrders.UI.Model.Constants;
 
 namespace SmartOrders.UI.ViewModels.Mocks
 {

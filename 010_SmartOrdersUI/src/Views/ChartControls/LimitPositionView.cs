@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using NLog;
-using SmartOrders.Common;
 using SmartOrders.Config;
-using SmartOrders.Events;
 using SmartOrders.MT4;
 
 namespace SmartOrders.UI.Views.ChartControls

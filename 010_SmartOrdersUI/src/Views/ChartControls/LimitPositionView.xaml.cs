@@ -1,9 +1,6 @@
 using SmartOrders.Config;
-using SmartOrders.Config.Profiles;
 using SmartOrders.Enums;
-using SmartOrders.Interfaces;
 using SmartOrders.UI.Views.Controls;
-using SmartOrders.UI.Windows;
 using SmartOrders.Utils;
 using System.Windows;
 using System.Windows.Controls;

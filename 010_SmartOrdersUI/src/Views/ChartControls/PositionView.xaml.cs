@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Linq;
 using System.Windows.Input;
 using NLog;
-using SmartOrders.WindowsApp;
-using SmartOrders.MT4API;
 using BelvaNex.Forex.Windows.Controls;
 using System;
 using System.Windows.Media;

@@ -1,7 +1,5 @@
-using SmartOrders.ViewModel.BindingModels;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using SmartOrders.Config.Helpers;
 using SmartOrders.UI.ViewModels;
 using SmartOrders.Utils;
 

@@ -1,5 +1,4 @@
 using NLog;
-using SmartOrders.UI.Services;
 using System.Windows;
 using System.Windows.Controls;
 

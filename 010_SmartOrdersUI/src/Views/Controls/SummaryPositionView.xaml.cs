@@ -2,11 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using NLog;
-using SmartOrders.Events;
 using SmartOrders.MT4;
 using SmartOrders.UI.ViewModels;
 using SmartOrders.UI.Views.ChartControls;
-using MouseEventManager = SmartOrders.UI.Views.ChartControls.MouseEventManager;
 
 namespace SmartOrders.UI.Views.Controls
 {

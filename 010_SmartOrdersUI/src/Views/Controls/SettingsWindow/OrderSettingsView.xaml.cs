@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using BelvaNex.Forex.Windows.Controls;
 using BelvaNex.NativeLib;
-using SmartOrders.UI.Helpers;
 using SmartOrders.UI.Messages;
 using System.Windows;
 using System.Windows.Controls;
