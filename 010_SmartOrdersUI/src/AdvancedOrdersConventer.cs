@@ -83,11 +83,11 @@ namespace SmartOrders.UI
         {
             switch(vm.AdvancedOrderType)
             {
-                case AdvancedOrderType.OCO:
+                case AdvancedOrderType.OneCancelsTheOther:
                     return ocoConverter.CreateAdvancedOrder(vm);
                 case AdvancedOrderType.CloseOnTime:
-                case AdvancedOrderType.CloseAfterClosingNOrders:
-                case AdvancedOrderType.CloseOnAmount:
+                case AdvancedOrderType.CloseOnEquity:
+                case AdvancedOrderType.CloseOnResult:
                     return closeOnParamConverter.CreateAdvancedOrder(vm);
                 default:
                     throw new InvalidOperationException();
@@ -103,12 +103,12 @@ namespace SmartOrders.UI
             AdvancedOrderViewModel result = null;
             switch (ao.AdvancedOrderType)
             {
-                case AdvancedOrderType.OCO:
+                case AdvancedOrderType.OneCancelsTheOther:
                     result = ocoConverter.CreateAdvancedOrderViewModel(ao);
                     break;
                 case AdvancedOrderType.CloseOnTime:
-                case AdvancedOrderType.CloseAfterClosingNOrders:
-                case AdvancedOrderType.CloseOnAmount:
+                case AdvancedOrderType.CloseOnEquity:
+                case AdvancedOrderType.CloseOnResult:
                     result = closeOnParamConverter.CreateAdvancedOrderViewModel(ao);
                     break;
             }
@@ -123,12 +123,12 @@ namespace SmartOrders.UI
         {
             switch (vm.AdvancedOrderType)
             {
-                case AdvancedOrderType.OCO:
+                case AdvancedOrderType.OneCancelsTheOther:
                     ocoConverter.UpdateAdvancedOrder(vm, ao);
                     break;
                 case AdvancedOrderType.CloseOnTime:
-                case AdvancedOrderType.CloseAfterClosingNOrders:
-                case AdvancedOrderType.CloseOnAmount:
+                case AdvancedOrderType.CloseOnEquity:
+                case AdvancedOrderType.CloseOnResult:
                     closeOnParamConverter.UpdateAdvancedOrder(vm, ao);
                     break;
                 default:
@@ -144,12 +144,12 @@ namespace SmartOrders.UI
         {
             switch (ao.AdvancedOrderType)
             {
-                case AdvancedOrderType.OCO:
+                case AdvancedOrderType.OneCancelsTheOther:
                     ocoConverter.UpdateAdvancedOrderViewModel(ao,vm);
                     break;
                 case AdvancedOrderType.CloseOnTime:
-                case AdvancedOrderType.CloseAfterClosingNOrders:
-                case AdvancedOrderType.CloseOnAmount:
+                case AdvancedOrderType.CloseOnEquity:
+                case AdvancedOrderType.CloseOnResult:
                     closeOnParamConverter.UpdateAdvancedOrderViewModel(ao,vm);
                     break;
             }

@@ -90,11 +90,11 @@ namespace SmartOrders.UI
             vm2.CloseAll = ao2.CloseAll;
             vm2.CloseAllMarket = ao2.CloseAllMarket;
             vm2.CloseAllPending = ao2.CloseAllPending;
-            // Missing values map to placeholders: DateTime.MinValue, 0 and OrderCondition.Any,
+            // Missing values map to placeholders: DateTime.MinValue, 0 and OrderCondition.GreaterEqual,
             // since the view model fields are not nullable.
             vm2.CloseTime = ao2.CloseTime.HasValue ? ao2.CloseTime.Value : DateTime.MinValue;
             vm2.CloseAmount = ao2.CloseAmount.HasValue ? ao2.CloseAmount.Value : 0;
-            vm2.AmountCondition = ao2.AmountCondition.HasValue ? ao2.AmountCondition.Value : OrderCondition.Any;
+            vm2.AmountCondition = ao2.AmountCondition.HasValue ? ao2.AmountCondition.Value : OrderCondition.GreaterEqual;
             // Rebuilt on every update so the picker always lists every OrderCondition value.
             vm2.AmountConditions = Enum.GetValues(typeof(OrderCondition)).Cast<OrderCondition>().ToList();
         }

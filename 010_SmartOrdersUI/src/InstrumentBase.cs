@@ -15,7 +15,7 @@ namespace SmartOrders.UI
     /// </summary>
     internal abstract class InstrumentBase
     {
-        private CrossType crossType;
+        private CrossType? crossType;
         private HashSet<string> keyInstruments;
         private static NLog.Logger log = LogManager.GetCurrentClassLogger();
         protected readonly IQuoteAggregator quoteAggregator;
@@ -49,23 +49,23 @@ namespace SmartOrders.UI
             HashSet<string> instruments = new HashSet<string>(quoteAggregator.GetInstruments());
             if (instruments.Contains(BaseCurrency + "PLN"))
             {
-                // A pair named exactly base+PLN is Direct; any other instrument with that base
-                // priced through the same pair is LeftRight.
+                // A pair named exactly base+PLN is XXXPLN; any other instrument with that base
+                // priced through the same pair is XXXYYY.
                 if (Name == BaseCurrency + "PLN")
-                        crossType = CrossType.Direct;
+                        crossType = CrossType.XXXPLN;
                 else
-                    crossType = CrossType.LeftRight;
+                    crossType = CrossType.XXXYYY;
                 keyInstruments.Add(BaseCurrency + "PLN");
             }
             else if (instruments.Contains("USDPLN") && instruments.Contains(BaseCurrency + "USD"))
             {
-                crossType = CrossType.MultiplyRight;
+                crossType = CrossType.XXXUSD;
                 keyInstruments.Add("USDPLN");
                 keyInstruments.Add(BaseCurrency + "USD");
             }
             else if (instruments.Contains("USDPLN") && instruments.Contains("USD" + BaseCurrency))
             {
-                crossType = CrossType.DivideRight;
+                crossType = CrossType.USDXXX;
                 keyInstruments.Add("USDPLN");
                 keyInstruments.Add("USD" + BaseCurrency);
             }
@@ -120,16 +120,16 @@ namespace SmartOrders.UI
 
             switch (crossType)
             {
-                case CrossType.Direct:
+                case CrossType.XXXPLN:
                     return baseToPLNQuote.Ask;
-                case CrossType.LeftRight:
+                case CrossType.XXXYYY:
                     return baseToPLNQuote.Mid;
-                case CrossType.MultiplyRight:
+                case CrossType.XXXUSD:
                     Quote baseToUSDQuote = quoteAggregator.TryGetQuote(BaseCurrency + "USD");
                     // Cross through USD. Example: base/USD mid 1.10 times USD/PLN mid 4.00 gives
                     // 4.40.
                     return baseToUSDQuote.Mid * usdPLNQuote.Mid;
-                case CrossType.DivideRight:
+                case CrossType.USDXXX:
                     Quote EURUSDQuote = quoteAggregator.TryGetQuote("USD" + BaseCurrency);
                     // Inverse cross. Example: USD/PLN 4.00 over USD/base 0.80 gives 5.00.
                     return usdPLNQuote.Mid / EURUSDQuote.Mid;

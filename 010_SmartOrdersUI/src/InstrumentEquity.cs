@@ -38,9 +38,9 @@ namespace SmartOrders.UI
             {
                 // Converts a fixed minimum of 12 units of the group's currency to PLN at the mid
                 // rate; groups not listed fall back to 1.
-                case InstrumentGroup.DAXX: return quoteAggregator.TryGetQuote("EURPLN").Mid * commissionInPln;
-                case InstrumentGroup.FTSE: return quoteAggregator.TryGetQuote("GBPPLN").Mid * commissionInPln;
-                case InstrumentGroup.CBOT: return quoteAggregator.TryGetQuote("USDPLN").Mid * commissionInPln;
+                case InstrumentGroup.EquitiesDE: return quoteAggregator.TryGetQuote("EURPLN").Mid * commissionInPln;
+                case InstrumentGroup.EquitiesUK: return quoteAggregator.TryGetQuote("GBPPLN").Mid * commissionInPln;
+                case InstrumentGroup.EquitiesUS: return quoteAggregator.TryGetQuote("USDPLN").Mid * commissionInPln;
                 default: return 1;
             }
         }

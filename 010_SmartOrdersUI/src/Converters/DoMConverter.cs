@@ -85,8 +85,8 @@ namespace SmartOrders.UI.Converters
         /// </summary>
         private decimal ComputeDoMVolume(decimal volume)
         {
-            decimal divider = (displayDoMVolume == DisplayDoMVolume.Millions ?
-                OneMillion : (displayDoMVolume == DisplayDoMVolume.Lots ? OneLot : OneThousand));
+            decimal divider = (displayDoMVolume == DisplayDoMVolume.Million ?
+                OneMillion : (displayDoMVolume == DisplayDoMVolume.Lot ? OneLot : OneThousand));
 
             decimal rounded = Math.Round(volume / divider, VolumePrecision, MidpointRounding.AwayFromZero);
             // Keeps a tiny positive volume visible: 400 in millions rounds to 0 and is shown as

@@ -35,12 +35,12 @@ namespace SmartOrders.UI.Converters
                 OrderCondition condition = (OrderCondition)value;
                 switch (condition)
                 {
-                    case OrderCondition.Higher:
+                    case OrderCondition.GreaterEqual:
                         // A shared resource element can have only one visual parent, so each use
                         // gets a new copy.
                         return ClonePath(resources["GreaterEqualPath"] as Path);
 
-                    case OrderCondition.Lower:
+                    case OrderCondition.LesserEqual:
                         return ClonePath(resources["LesserEqualPath"] as Path);
 
                     // Conditions other than Higher and Lower show no glyph; a failed cast also

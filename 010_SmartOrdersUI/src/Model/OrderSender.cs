@@ -56,7 +56,7 @@ namespace SmartOrders.UI.Model
             var pipMultiplier = SetPipMultiplier(instrumentInfo);
             // Point values are scaled to terminal units. Example: 5 digits with pip position -4
             // gives 10^1 = 10, so 3 becomes 30.
-            if (useSL && slTpUnit == SlTpUnit.Pkt && stopLoss > 0)
+            if (useSL && slTpUnit == SlTpUnit.Pips && stopLoss > 0)
             {
                 // With no instrument setting, or a negative exponent, the value is passed
                 // unscaled.
@@ -65,7 +65,7 @@ namespace SmartOrders.UI.Model
                     : stopLoss;
             }
 
-            if (useTP && slTpUnit == SlTpUnit.Pkt && takeProfit > 0)
+            if (useTP && slTpUnit == SlTpUnit.Pips && takeProfit > 0)
             {
                 orderTakeProfit = pipMultiplier.HasValue
                     ? pipMultiplier.Value * takeProfit
@@ -77,8 +77,8 @@ namespace SmartOrders.UI.Model
             // MT4 always make market order in this case
             var openPrice = orderCommand switch
             {
-                OrderCommand.BUY => 0m,
-                OrderCommand.SELL => 0m,
+                OrderCommand.Buy => 0m,
+                OrderCommand.Sell => 0m,
                 _ => pendingEntryPrice
             };
 
@@ -206,11 +206,11 @@ namespace SmartOrders.UI.Model
                         instrumentName);
                     return commandManager.CloseAllForInstrument(instrumentName);
 
-                case CloseType.DeleteAll:
+                case CloseType.DeleteAllPending:
                     commandManager.LogMessage("Wysłano polecenie usunięcia wszystkich zleceń oczekujących");
                     return commandManager.DeleteAll();
 
-                case CloseType.DeleteAllForInstrument:
+                case CloseType.DeleteAllPendingForInstrument:
                     commandManager.LogMessage(
                         "Wysłano polecenie usunięcia wszystkich zleceń oczekujących dla instrumentu " +
                         instrumentName);
@@ -230,10 +230,10 @@ namespace SmartOrders.UI.Model
                 case CloseType.CloseAllForInstrument:
                     return $"Potwierdzasz zamknięcie po cenie rynkowej wszystkich pozycji dla {instrumentName}?";
 
-                case CloseType.DeleteAll:
+                case CloseType.DeleteAllPending:
                     return $"Potwierdzasz usunięcie wszystkich zleceń oczekujących dla wszystkich instrumentów?";
 
-                case CloseType.DeleteAllForInstrument:
+                case CloseType.DeleteAllPendingForInstrument:
                     return $"Potwierdzasz usunięcie wszystkich zleceń oczekujących dla {instrumentName}?";
 
                 default:
@@ -249,9 +249,9 @@ namespace SmartOrders.UI.Model
                     return "Zamknij wszystkie pozycje";
                 case CloseType.CloseAllForInstrument:
                     return $"Zamknij wszystkie pozycje {instrumentName}";
-                case CloseType.DeleteAll:
+                case CloseType.DeleteAllPending:
                     return $"Usuń wszystkie pozycje";
-                case CloseType.DeleteAllForInstrument:
+                case CloseType.DeleteAllPendingForInstrument:
                     return $"Usuń wszystkie pozycje {instrumentName}";
                 default:
                     return null;
@@ -283,12 +283,12 @@ namespace SmartOrders.UI.Model
         {
             switch (orderCommand)
             {
-                case OrderCommand.BUY: return "BUY MARKET";
-                case OrderCommand.BUYLIMIT: return "BUY LIMIT";
-                case OrderCommand.BUYSTOP: return "BUY STOP";
-                case OrderCommand.SELL: return "SELL MARKET";
-                case OrderCommand.SELLLIMIT: return "SELL LIMIT";
-                case OrderCommand.SELLSTOP: return "SELL STOP";
+                case OrderCommand.Buy: return "BUY MARKET";
+                case OrderCommand.BuyLimit: return "BUY LIMIT";
+                case OrderCommand.BuyStop: return "BUY STOP";
+                case OrderCommand.Sell: return "SELL MARKET";
+                case OrderCommand.SellLimit: return "SELL LIMIT";
+                case OrderCommand.SellStop: return "SELL STOP";
                 default: return "INVALID";
             }
         }

@@ -21,7 +21,7 @@ namespace SmartOrders.UI.Model
         {
             this.ordersProvider = ordersProvider;
 
-            this.HedgeClosePriority = HedgeClosePriority.HighestProfitFirst;
+            this.HedgeClosePriority = HedgeClosePriority.MostProfitableFirst;
         }
 
         public override int[] SendOrder(string instrumentName, InstrumentInfo instrumentInfo, OrderCommand orderCommand,
@@ -32,7 +32,7 @@ namespace SmartOrders.UI.Model
                 throw new ArgumentNullException("instrumentName");
 
             // The type check happens before anything is sent.
-            if (orderCommand != OrderCommand.BUY && orderCommand != OrderCommand.SELL)
+            if (orderCommand != OrderCommand.Buy && orderCommand != OrderCommand.Sell)
                 throw new ArgumentException("Order command must be buy or sell for non-hedge mode", "orderCommand");
 
             var sortedOrders = GetSortedOrders(instrumentName, HedgeClosePriority);
@@ -46,19 +46,19 @@ namespace SmartOrders.UI.Model
             List<int> commandIds = new List<int>();
 
             decimal oppositePosition = 0;
-            OrderCommand oppositeCmd = OrderCommand.BUY;
-            if (orderCommand == OrderCommand.BUY)
+            OrderCommand oppositeCmd = OrderCommand.Buy;
+            if (orderCommand == OrderCommand.Buy)
             {
                 // close only short positions
-                oppositeCmd = OrderCommand.SELL;
+                oppositeCmd = OrderCommand.Sell;
                 oppositePosition = shortPosition;
 
                 execPlan = new OrderExecutionPlan(false, true);
             }
-            else if (orderCommand == OrderCommand.SELL)
+            else if (orderCommand == OrderCommand.Sell)
             {
                 // close only long positions
-                oppositeCmd = OrderCommand.BUY;
+                oppositeCmd = OrderCommand.Buy;
                 oppositePosition = longPosition;
 
                 execPlan = new OrderExecutionPlan(true, false);
@@ -122,22 +122,22 @@ namespace SmartOrders.UI.Model
         private Meta4Order[] GetSortedOrders(string symbol, HedgeClosePriority closePriority)
         {
             var mOrders = ordersProvider.GetOrders(symbol)
-                .Where(o => o.Type == OrderCommand.SELL || o.Type == OrderCommand.BUY);
+                .Where(o => o.Type == OrderCommand.Sell || o.Type == OrderCommand.Buy);
             // sort orders so the first to close is closed first
             switch (closePriority)
             {
-                case HedgeClosePriority.HighestProfitFirst:
+                case HedgeClosePriority.MostProfitableFirst:
                     mOrders = mOrders.OrderByDescending(o => o.Profit);
                     break;
-                case HedgeClosePriority.LowestProfitFirst:
+                case HedgeClosePriority.LeastProfitableFirst:
                     mOrders = mOrders.OrderBy(o => o.Profit);
                     break;
-                case HedgeClosePriority.MostRecentOrderFirst:
+                case HedgeClosePriority.OldestFirst:
                     // Ascending open time puts the oldest order first, despite the enum name; ties
                     // go to the higher profit.
                     mOrders = mOrders.OrderBy(o => o.OpenTime).ThenByDescending(o => o.Profit);
                     break;
-                case HedgeClosePriority.LowestLotFirst:
+                case HedgeClosePriority.SmallestFirst:
                     mOrders = mOrders.OrderBy(o => o.Lots).ThenByDescending(o => o.Profit);
                     break;
                 default:
@@ -165,12 +165,12 @@ namespace SmartOrders.UI.Model
             shortPosition = longPosition = position = 0;
             foreach (Meta4Order order in orders)
             {
-                if (order.Type == OrderCommand.BUY)
+                if (order.Type == OrderCommand.Buy)
                 {
                     position += order.Lots;
                     longPosition += order.Lots;
                 }
-                else if (order.Type == OrderCommand.SELL)
+                else if (order.Type == OrderCommand.Sell)
                 {
                     position -= order.Lots;
                     shortPosition += order.Lots;

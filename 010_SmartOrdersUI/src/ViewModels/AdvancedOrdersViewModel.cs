@@ -249,12 +249,12 @@ namespace SmartOrders.UI.ViewModels
 
                     switch (orderTypeViewModel.Type)
                     {
-                        case AdvancedOrderType.Oco:
+                        case AdvancedOrderType.OneCancelsTheOther:
                             parameters = new OcoParameters(instrument);
                             break;
-                        case AdvancedOrderType.StopLoss:
-                        case AdvancedOrderType.TakeProfit:
-                        case AdvancedOrderType.TrailingStop:
+                        case AdvancedOrderType.CloseOnTime:
+                        case AdvancedOrderType.CloseOnEquity:
+                        case AdvancedOrderType.CloseOnResult:
                             parameters = new AdvancedOrderParameters(orderTypeViewModel.Type);
                             break;
                         default:
@@ -298,7 +298,7 @@ namespace SmartOrders.UI.ViewModels
                 {
                     var message = new MDialogMessage("Nie można usunąć aktywnego zlecenia.\nAby usunąć zlecenie należy je najpierw zatrzymać", null);
                     message.Caption = "Błąd w usuwaniu zlecenia.";
-                    message.Icon = BreDialogBoxIcon.Bang;
+                    message.Icon = BreDialogBoxIcon.Warning;
                     WeakReferenceMessenger.Default.Send(message);
                 }
                 else
@@ -454,11 +454,11 @@ namespace SmartOrders.UI.ViewModels
             // The dialog icon reflects whether the manager reported success.
             if (message.Successful)
             {
-                msg.Icon = BreDialogBoxIcon.OK;
+                msg.Icon = BreDialogBoxIcon.Information;
             }
             else
             {
-                msg.Icon = BreDialogBoxIcon.Bang;
+                msg.Icon = BreDialogBoxIcon.Warning;
             }
             
             WeakReferenceMessenger.Default.Send(msg);

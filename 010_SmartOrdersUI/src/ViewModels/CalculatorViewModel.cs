@@ -80,12 +80,12 @@ namespace SmartOrders.UI.ViewModels
                 // while every other group falls back to the CFD model.
                 switch (instrumentSettings.InstrumentGroup)
                 {
-                    case InstrumentGroup.Fx:
+                    case InstrumentGroup.Forex:
                         Instrument = new InstrumentFX(bid, ask, instrumentSettings, quoteAggregator, instrumentSettings.CommissionRate);
                         break;
-                    case InstrumentGroup.EquityCash:
-                    case InstrumentGroup.EquityCME:
-                    case InstrumentGroup.EquityEuronext:
+                    case InstrumentGroup.EquitiesUK:
+                    case InstrumentGroup.EquitiesUS:
+                    case InstrumentGroup.EquitiesDE:
                         Instrument = new InstrumentEquity(bid, ask, instrumentSettings, quoteAggregator, instrumentSettings.CommissionRate, instrumentSettings.MinimumQuantity, instrumentSettings.InstrumentGroup);
                         break;
                     default:
@@ -94,7 +94,7 @@ namespace SmartOrders.UI.ViewModels
                 }
 
                 var tooltip = "Wartość spreadu efektywnego wyrażona w ";
-                tooltip += instrumentGroup == InstrumentGroup.EquityCFD ? "punktach indeksowych" : "pipsach";
+                tooltip += instrumentGroup == InstrumentGroup.Indices ? "punktach indeksowych" : "pipsach";
                 ToolTipText = tooltip;
                 // Must be set after Instrument is created, because the ContractSize setter writes
                 // through to the instrument.
@@ -342,7 +342,7 @@ namespace SmartOrders.UI.ViewModels
         {
             get
             {
-                var unit = instrumentGroup == InstrumentGroup.EquityCFD ? "pkt" : "pips";
+                var unit = instrumentGroup == InstrumentGroup.Indices ? "pkt" : "pips";
                 // EffectiveSpreadValue is passed but has no placeholder in the format, so only
                 // EffectiveSpread is shown.
                 return String.Format(cultureInfo, "{0:N} " + unit, EffectiveSpread, EffectiveSpreadValue);
@@ -482,7 +482,7 @@ namespace SmartOrders.UI.ViewModels
         {
             try
             {
-                if (instrumentGroup == InstrumentGroup.EquityCFD)
+                if (instrumentGroup == InstrumentGroup.Indices)
 					EffectiveSpread = Commission / (PointValue) + (Instrument.Ask - Instrument.Bid) * (decimal)Math.Pow(10, Math.Max((instrumentInfo.Digits - 1), 0));
                 else
 					EffectiveSpread = 0.1m * (Commission / (PointValue) + (Instrument.Ask - Instrument.Bid) * (decimal)Math.Pow(10, instrumentInfo.Digits));

@@ -19,7 +19,7 @@ namespace SmartOrders.UI.ViewModels
 		public override string ToString()
 		{
 			// Every value other than BlueRed is shown as monochrome.
-			return ChartingColor == ChartingColor.BlueRed
+			return ChartingColor == ChartingColor.Color
 					? "Niebiesko - czerwone"
 					: "Monochromatyczne";
 		}

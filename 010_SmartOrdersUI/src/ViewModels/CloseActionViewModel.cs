@@ -50,13 +50,13 @@ namespace SmartOrders.UI.ViewModels
         {
             switch (CloseType)
             {
-                case CloseType.Outstanding:
+                case CloseType.CloseAll:
                     return "Zamknij wszystkie otwarte";
-                case CloseType.OutstandingCurrentInstrument:
+                case CloseType.CloseAllForInstrument:
                     return "Zamknij wszystkie otwarte dla aktualnego instrumentu";
-                case CloseType.Pending:
+                case CloseType.DeleteAllPending:
                     return "Usuń wszystkie oczekujące";
-                case CloseType.PendingCurrentInstrument:
+                case CloseType.DeleteAllPendingForInstrument:
                     return "Usuń wszystkie oczekujące dla aktualnego instrumentu";
                 default:
                     return string.Empty;

@@ -313,9 +313,9 @@ namespace SmartOrders.UI.ViewModels
                 // Only profit and equity rules show a live value; a date rule gets an empty label.
                 switch (this.AdvancedOrderType)
                 {
-                    case AdvancedOrderType.CloseProfit:
+                    case AdvancedOrderType.CloseOnResult:
                         return "Wynik:";
-                    case AdvancedOrderType.CloseEquity:
+                    case AdvancedOrderType.CloseOnEquity:
                         return "Equity:";
                     default:
                         break;
@@ -371,17 +371,17 @@ namespace SmartOrders.UI.ViewModels
             int count = ordersToClose.Count;
             switch (this.AdvancedOrderType)
             {
-                case AdvancedOrderType.CloseDate:
+                case AdvancedOrderType.CloseOnTime:
                     result = string.Format("w dniu {0:dd-MM-yyyy} o godzinie {0:HH:mm:ss}", closeTime);
                     break;
-                case AdvancedOrderType.CloseProfit:
+                case AdvancedOrderType.CloseOnResult:
                     // With any close-all flag the profit is the account's. Otherwise the wording
                     // is plural or singular by list size. Any condition other than Above reads as
                     // "falls".
-                    result = string.Format("jeżeli wynik na {0} {1} do {2}", (closeAll || closeAllPending || closeAllMarket) ? "rachunku" : count > 1 ? "tych zleceniach" : "tym zleceniu",  amountCondition == OrderCondition.Above ? "wzrośnie" : "spadnie", closeAmount);
+                    result = string.Format("jeżeli wynik na {0} {1} do {2}", (closeAll || closeAllPending || closeAllMarket) ? "rachunku" : count > 1 ? "tych zleceniach" : "tym zleceniu",  amountCondition == OrderCondition.GreaterEqual ? "wzrośnie" : "spadnie", closeAmount);
                     break;
-                case AdvancedOrderType.CloseEquity:
-                    result = string.Format("jeżeli poziom equity na rachunku {0} do {1}", amountCondition == OrderCondition.Above ? "wzrośnie" : "spadnie", closeAmount);
+                case AdvancedOrderType.CloseOnEquity:
+                    result = string.Format("jeżeli poziom equity na rachunku {0} do {1}", amountCondition == OrderCondition.GreaterEqual ? "wzrośnie" : "spadnie", closeAmount);
                     break;
                 default:
                     break;
@@ -500,10 +500,10 @@ namespace SmartOrders.UI.ViewModels
         {
             switch (this.AdvancedOrderType)
             {
-                case AdvancedOrderType.CloseEquity:
+                case AdvancedOrderType.CloseOnEquity:
                     UpdateCurrentEquity();
                     break;
-                case AdvancedOrderType.CloseProfit:
+                case AdvancedOrderType.CloseOnResult:
                     UpdateCurrentProfit();
                     break;
             }

@@ -47,12 +47,12 @@ namespace SmartOrders.UI.ViewModels
         public string FormattedBidVolume
         {
             // In lot mode, volumes get a "k" suffix; the number itself is not rescaled.
-            get { return BidVolume.ToString() + (displayDoMVolume == DisplayDoMVolume.InLots ? "k" : string.Empty); }
+            get { return BidVolume.ToString() + (displayDoMVolume == DisplayDoMVolume.Lot ? "k" : string.Empty); }
         }
 
         public string FormattedOfferVolume
         {
-            get { return OfferVolume.ToString() + (displayDoMVolume == DisplayDoMVolume.InLots ? "k" : string.Empty); }
+            get { return OfferVolume.ToString() + (displayDoMVolume == DisplayDoMVolume.Lot ? "k" : string.Empty); }
         }
 
 

@@ -272,7 +272,7 @@ namespace SmartOrders.UI.ViewModels
         protected virtual void OnUndockChartCommand()
         {
             // If UndockChart throws, parent stays zero and the next command tries to undock again.
-            if (parent == nint.Zero)
+            if (parent == IntPtr.Zero)
             {
                 try
                 {
@@ -289,7 +289,7 @@ namespace SmartOrders.UI.ViewModels
                 //forcing dock to last known parent
                 windowManager.DockChart(instrumentName, chartHandle, parent);
                 // Reset after docking so the next command undocks again.
-                parent = nint.Zero;
+                parent = IntPtr.Zero;
             }
         }
 

@@ -155,8 +155,8 @@ namespace SmartOrders.UI.ViewModels
             this.chartHandle = chartHandle;
             uiDispatcher = Dispatcher.CurrentDispatcher;
 
-            commandManager.Register(this);
-            ordersProvider.RegisterAll(this);
+            commandManager.Register(this, true);
+            ordersProvider.RegisterAll(this, true);
 
             ordersManager.Reload += AdvancedOrdersManagerReload;
             ordersManager.ActiveOrdersChanged += OrdersManagerActiveOrderChanged;
@@ -388,10 +388,11 @@ namespace SmartOrders.UI.ViewModels
             }
 
             int[] commandIds;
+            OrderExecutionPlan oep;
             try
             {
                 commandIds = orderSender.SendOrder(instrumentName, instrumentInfo, OrderCommand.Buy, Size, 0.0M, SLIsChecked, TPIsChecked,
-                    StopLoss.GetValueOrDefault(), TakeProfit.GetValueOrDefault(), SlTpUnit, out OrderExecutionPlan oep);
+                    StopLoss.GetValueOrDefault(), TakeProfit.GetValueOrDefault(), SlTpUnit, out oep);
             }
             catch (Exception e)
             {
@@ -434,10 +435,11 @@ namespace SmartOrders.UI.ViewModels
             }
 
             int[] commandIds;
+            OrderExecutionPlan oep;
             try
             {
                 commandIds = orderSender.SendOrder(instrumentName, instrumentInfo, OrderCommand.Sell, Size, 0.0M, SLIsChecked, TPIsChecked,
-                    StopLoss.GetValueOrDefault(), TakeProfit.GetValueOrDefault(), SlTpUnit, out OrderExecutionPlan oep);
+                    StopLoss.GetValueOrDefault(), TakeProfit.GetValueOrDefault(), SlTpUnit, out oep);
             }
             catch (Exception e)
             {
@@ -626,7 +628,7 @@ namespace SmartOrders.UI.ViewModels
                     // An instrument that is already registered counts as success. Any other
                     // failure collapses the panel again without turning depth of market on.
                     if (result != RegisterInstrumentResult.Success
-                        && result != RegisterInstrumentResult.Error_InstrumentAlreadyRegistered)
+                        && result != RegisterInstrumentResult.InstrumentAlreadyRegistered)
                     {
                         DoMIsExpanded = false;
                         return;
@@ -805,8 +807,8 @@ namespace SmartOrders.UI.ViewModels
             {
                 switch(plUnit)
                 {
-                    case PLUnit.Points:
-                    case PLUnit.Pips:
+                    case PLUnit.PipsPerLot:
+                    case PLUnit.PipsPerDeciLot:
                         // Point and pip values show up to three decimals with trailing zeros
                         // dropped. Money is always shown with two decimals.
                         return string.Format("{0:0.###}", totalPL);
@@ -1462,11 +1464,11 @@ namespace SmartOrders.UI.ViewModels
         private void InitCloseTypes()
         {
             List<CloseItem> closeTypes = new List<CloseItem>();
-            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.CloseInstrument), Type = CloseType.CloseInstrument });
+            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.CloseAllForInstrument), Type = CloseType.CloseAllForInstrument });
             closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.CloseAll), Type = CloseType.CloseAll });
 
-            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.CancelInstrument), Type = CloseType.CancelInstrument });
-            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.CancelAll), Type = CloseType.CancelAll });
+            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.DeleteAllPendingForInstrument), Type = CloseType.DeleteAllPendingForInstrument });
+            closeTypes.Add(new CloseItem { Name = GetCloseTypeDescription(CloseType.DeleteAllPending), Type = CloseType.DeleteAllPending });
 
             CloseTypes = closeTypes.ToArray();
         }
@@ -1477,13 +1479,13 @@ namespace SmartOrders.UI.ViewModels
             {
                 case CloseType.CloseAll:
                     return @"Zamknij wszystkie otwarte";
-                case CloseType.CloseInstrument:
+                case CloseType.CloseAllForInstrument:
                     // Reads instrumentInfo.InstrumentName, so this is only reached after
                     // instrument info has been set, which InitCloseTypes requires.
                     return $@"Zamknij wszystkie otwarte dla {instrumentInfo.InstrumentName}";
-                case CloseType.CancelAll:
+                case CloseType.DeleteAllPending:
                     return @"Usuń wszystkie oczekujące";
-                case CloseType.CancelInstrument:
+                case CloseType.DeleteAllPendingForInstrument:
                     return $@"Usuń wszystkie oczekujące dla {instrumentInfo.InstrumentName}";
                 default:
                     return string.Empty;
@@ -1495,10 +1497,10 @@ namespace SmartOrders.UI.ViewModels
             switch (closeType)
             {
                 case CloseType.CloseAll:
-                case CloseType.CloseInstrument:
+                case CloseType.CloseAllForInstrument:
                     return "Close";
-                case CloseType.CancelAll:
-                case CloseType.CancelInstrument:
+                case CloseType.DeleteAllPending:
+                case CloseType.DeleteAllPendingForInstrument:
                     return "Delete";
                 default:
                     return string.Empty;
@@ -1538,7 +1540,7 @@ namespace SmartOrders.UI.ViewModels
             if (soConfig.InstrumentsSettings.TryGetValue(instrumentInfo.InstrumentName, out var instrumentSettings))
             {
                 pipPosition = instrumentSettings.PipPosition;
-                DoMVisibility = instrumentSettings.DisplayDoMVolume != DisplayDoMVolume.Off ? Visibility.Visible : Visibility.Collapsed;
+                DoMVisibility = instrumentSettings.DisplayDoMVolume != DisplayDoMVolume.None ? Visibility.Visible : Visibility.Collapsed;
             }
             else
             {
@@ -1557,7 +1559,7 @@ namespace SmartOrders.UI.ViewModels
             TotalPosition = totalPosition;
             TotalAverage = totalAverage;
 
-            if (this.PLUnit == PLUnit.Money)
+            if (this.PLUnit == PLUnit.Pln)
             {
                 TotalPL = includeCommission ? totalPLWithCommission : totalPL;
             }
@@ -1572,7 +1574,7 @@ namespace SmartOrders.UI.ViewModels
                         // divides by 10 again.
                         TotalPL = (decimal)Math.Pow(10, -(instrumentInfo.Digits + instrumentSettings.PipPosition)) * (includeCommission ? totalPipsPLWithCommission : totalPipsPL);
 
-                        if (this.PLUnit == PLUnit.Pips)
+                        if (this.PLUnit == PLUnit.PipsPerDeciLot)
                             TotalPL /= 10;
                         return;
                     }
@@ -1580,7 +1582,7 @@ namespace SmartOrders.UI.ViewModels
                 // No instrument settings are available, so the raw pip value is used unscaled. It
                 // is still divided by 10 for Pips mode, the same as the scaled branch.
                 TotalPL = totalPipsPL;
-                if (this.PLUnit == PLUnit.Pips)
+                if (this.PLUnit == PLUnit.PipsPerDeciLot)
                     TotalPL /= 10;
             }
         }

@@ -91,10 +91,10 @@ namespace SmartOrders.UI.ViewModels
 			this.quoteAggregator = quoteAggregator;
 			this.instrumentInfoProvider = instrumentInfoProvider;
 			this.instrumentsSettings = instrumentsSettings;
-			AdvancedOrderType = AdvancedOrderType.Oco;
+			AdvancedOrderType = AdvancedOrderType.OneCancelsTheOther;
 			OrderFullName = AdvancedOrderType.GetLongDescription();
 			PositionTypeList = new List<PositionType> { PositionType.Long, PositionType.Short };
-			OrderConditions = new List<PendingType> { PendingType.StopOrder, PendingType.LimitOrder };
+			OrderConditions = new List<PendingType> { PendingType.Stop, PendingType.Limit };
 			firstOrderInstrumentNameChanged = new RelayCommand<string>(OnFirstOrderInstrumentNameChanged);
 			secondOrderInstrumentNameChanged = new RelayCommand<string>(OnSecondOrderInstrumentNameChanged);
 			orderShortNameChanged = new RelayCommand(OnOrderShortNameChanged);
@@ -215,11 +215,11 @@ namespace SmartOrders.UI.ViewModels
 			{
 				case PositionType.Long:
 					orderType = "Kup";
-					activation = (condition == PendingType.LimitOrder) ? "spadnie" : "wzrośnie";
+					activation = (condition == PendingType.Limit) ? "spadnie" : "wzrośnie";
 					break;
 				case PositionType.Short:
 					orderType = "Sprzedaj";
-					activation = (condition == PendingType.LimitOrder) ? "wzrośnie" : "spadnie";
+					activation = (condition == PendingType.Limit) ? "wzrośnie" : "spadnie";
 					break;
 			}
 			return String.Format("{0} {1} {2} jeżeli cena {3} {4} do {5} (SL: {6} TP: {7})", orderType, order.LotSize, GetLotDeclension(order.LotSize), order.InstrumentName, activation, order.Rate, order.StopLoss, order.TakeProfit);

@@ -619,16 +619,16 @@ namespace SmartOrders.UI.ViewModels
 
             ChartingEnabled          = chartingSettings.Enabled;
             ChartingColors = new List<ChartColorViewModel>()
-            {   new ChartColorViewModel(SmartOrders.Config.ChartingColor.Blue), 
-                new ChartColorViewModel(SmartOrders.Config.ChartingColor.Green) 
+            {   new ChartColorViewModel(SmartOrders.Config.ChartingColor.Color), 
+                new ChartColorViewModel(SmartOrders.Config.ChartingColor.Monochrome) 
             };
 
             // Only Green and Blue are mapped; any other stored colour leaves ChartingColor null,
             // and Confirm then dereferences it.
-            if(chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Green)
-                ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Green);
-            else if (chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Blue)
-                ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Blue);
+            if(chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Monochrome)
+                ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Monochrome);
+            else if (chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Color)
+                ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Color);
 
             // Must run after OrderSizes is filled so CanAdd and CanRemove reflect the loaded
             // count.
@@ -817,7 +817,7 @@ namespace SmartOrders.UI.ViewModels
             TechnicalAnalysis = (newsSettings.Channels & NewsChannelType.TechnicalAnalysis) == NewsChannelType.TechnicalAnalysis;
             MacroAnalysis = (newsSettings.Channels & NewsChannelType.MacroAnalysis) == NewsChannelType.MacroAnalysis;
             EnglishLanguageAnalysis = (newsSettings.Channels & NewsChannelType.EnglishLanguageAnalysis) == NewsChannelType.EnglishLanguageAnalysis;
-            Promotions = (newsSettings.Channels & NewsChannelType.Promotions) == NewsChannelType.Promotions;
+            Promotions = (newsSettings.Channels & NewsChannelType.Promotion) == NewsChannelType.Promotion;
             Training = (newsSettings.Channels & NewsChannelType.Training) == NewsChannelType.Training;
             FenroVexNews = (newsSettings.Channels & NewsChannelType.FenroVexNews) == NewsChannelType.FenroVexNews;
         }
@@ -828,14 +828,14 @@ namespace SmartOrders.UI.ViewModels
         /// </summary>
         private NewsChannelType GetChannels()
         {
-            var channels = NewsChannelType.Unknown;
+            var channels = NewsChannelType.None;
 
-            channels |= TechnicalAnalysis ? NewsChannelType.TechnicalAnalysis : NewsChannelType.Unknown;
-            channels |= MacroAnalysis ? NewsChannelType.MacroAnalysis : NewsChannelType.Unknown;
-            channels |= EnglishLanguageAnalysis ? NewsChannelType.EnglishLanguageAnalysis : NewsChannelType.Unknown;
-            channels |= Promotions ? NewsChannelType.Promotions : NewsChannelType.Unknown;
-            channels |= Training ? NewsChannelType.Training : NewsChannelType.Unknown;
-            channels |= FenroVexNews ? NewsChannelType.FenroVexNews : NewsChannelType.Unknown;
+            channels |= TechnicalAnalysis ? NewsChannelType.TechnicalAnalysis : NewsChannelType.None;
+            channels |= MacroAnalysis ? NewsChannelType.MacroAnalysis : NewsChannelType.None;
+            channels |= EnglishLanguageAnalysis ? NewsChannelType.EnglishLanguageAnalysis : NewsChannelType.None;
+            channels |= Promotions ? NewsChannelType.Promotion : NewsChannelType.None;
+            channels |= Training ? NewsChannelType.Training : NewsChannelType.None;
+            channels |= FenroVexNews ? NewsChannelType.FenroVexNews : NewsChannelType.None;
 
             return channels;
         }

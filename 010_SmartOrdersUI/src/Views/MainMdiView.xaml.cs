@@ -209,7 +209,7 @@ namespace SmartOrders.UI.Views
 			else
 			{
 				WeakReferenceMessenger.Default.Send(new ArchiveNewsWindowStateMessage(false));
-				BreDialogBox.Show(mainWindowHandle, viewModel.InitMessage, "Archiwum wiadomości", BreDialogBoxButton.OK, viewModel.InitError ? BreDialogBoxIcon.Stop : BreDialogBoxIcon.Information);
+				BreDialogBox.Show(mainWindowHandle, viewModel.InitMessage, "Archiwum wiadomości", BreDialogBoxButton.OK, viewModel.InitError ? BreDialogBoxIcon.Error : BreDialogBoxIcon.Information);
 			}
 		}
 

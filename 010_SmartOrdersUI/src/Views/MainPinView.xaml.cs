@@ -209,7 +209,7 @@ namespace SmartOrders.UI.Views
                 // The archive window's constructor has already broadcast an open state, so it is
                 // reset here because the window will not close through WindowClosed.
                 WeakReferenceMessenger.Default.Send(new ArchiveNewsWindowStateMessage(false));
-                BreDialogBox.Show(mainWindowHandle, viewModel.InitMessage, "Archiwum wiadomości", BreDialogBoxButton.Ok, viewModel.InitError ? BreDialogBoxIcon.Error : BreDialogBoxIcon.Information);
+                BreDialogBox.Show(mainWindowHandle, viewModel.InitMessage, "Archiwum wiadomości", BreDialogBoxButton.OK, viewModel.InitError ? BreDialogBoxIcon.Error : BreDialogBoxIcon.Information);
             }
         }
 

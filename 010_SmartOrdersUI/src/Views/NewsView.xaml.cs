@@ -39,7 +39,7 @@ namespace SmartOrders.UI.Views
             this.Minimizable = !preview;
             this.ShowInTaskbar = false;
             this.Topmost = false;
-            closeButton.Visibility = preview ? Visibility.Collapsed : Visibility.Visible;
+            Closeable = !preview;
         }
 
         public bool IsShown { get; private set; }
@@ -84,12 +84,12 @@ namespace SmartOrders.UI.Views
 
         public void CreateLayout(List<INewsInfo> newsInfos)
         {
-            newsContainer.CreateLayout(newsInfos, preview ? UI.Views.Controls.LayoutMode.WriteOut : UI.Views.Controls.LayoutMode.Mailbox);
+            newsContainer.CreateLayout(newsInfos, preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Mailbox);
         }
 
         public void RefreshLayout()
         {
-            newsContainer.RefreshLayout(preview ? UI.Views.Controls.LayoutMode.WriteOut : UI.Views.Controls.LayoutMode.Mailbox);
+            newsContainer.RefreshLayout(preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Mailbox);
         }
 
         protected override void CloseButtonClick(object sender, RoutedEventArgs e)
@@ -99,7 +99,7 @@ namespace SmartOrders.UI.Views
             if (!newsContainer.ReadAll)
             {
                 if (BreDialogBox.Show(this, "Czy na pewno chcesz zamknąć okno z wiadomościami?",
-                    "Wiadomości", type: BreDialogBoxButton.YesNo_Default_Second_SystemModal) == MessageBoxResult.No) 
+                    "Wiadomości", BreDialogBoxButton.YesNo, BreDialogBoxIcon.Question, MessageBoxResult.No) == MessageBoxResult.No) 
                     return;
             }
 

@@ -78,7 +78,7 @@ namespace SmartOrders.UI.ViewModels.Mocks
                 BidStopPrice    = 0.00000M;
                 OfferStopPrice  = 1.34623M;
                 Size            = 10;
-                SlTpUnit        = SlTpUnit.Rate;
+                SlTpUnit        = SlTpUnit.Absolute;
                 // TakeProfit null and StopLoss 1 show both the empty and the set state in the
                 // designer.
                 TakeProfit      = null;

@@ -59,7 +59,7 @@ namespace SmartOrders.UI.Views.ChartControls
         {
             RECT winSize = new RECT();
             User32.GetClientRect(chartHandle, ref winSize);
-            Rectangle window = winSize.ToRectangle();
+            Rectangle window = RECT.ToRectangle(winSize);
 
             double newWidth = window.Width - xPixelOffset - 43;
             OrderLine.Width = newWidth > 0 ? newWidth : 0.1;

@@ -248,7 +248,7 @@ namespace SmartOrders.UI.Views.ChartControls
             POINT point = new POINT();
             if (IsDragable)
             {
-                if (!User32.GetCursorPos(ref point))
+                if (!User32.GetCursorPos(out point))
                     return;
 
                 // Reset at every drag start so that the offsets cover only this drag.
@@ -279,7 +279,7 @@ namespace SmartOrders.UI.Views.ChartControls
             if (IsDragging)
             {
 
-                if (User32.GetCursorPos(ref current))
+                if (User32.GetCursorPos(out current))
                 {
                     Point point = new Point(current.X, current.Y);
                     // Uses screen cursor coordinates, so the drag keeps working while the mouse is

@@ -314,7 +314,7 @@ namespace SmartOrders.UI.Views.Controls
                 foreach (IMediaItem item in news.MediaCollection)
                 {
                     index++;
-                    if (item.Type == MediaType.Image)
+                    if (item.Type == MediaType.Picture)
                     {
                         try
                         {
@@ -502,7 +502,7 @@ namespace SmartOrders.UI.Views.Controls
                 // A failure to launch is shown to the user rather than raised to the caller.
                 BreDialogBox.Show(ex.Message,
                                   "News",
-                                  BreDialogBoxButton.Ok,
+                                  BreDialogBoxButton.OK,
                                   BreDialogBoxIcon.Error);
             }
         }
