@@ -133,7 +133,7 @@ namespace SmartOrders.UI.Model
                     mOrders = mOrders.OrderBy(o => o.Profit);
                     break;
                 case HedgeClosePriority.OldestFirst:
-                    // Ascending open time puts the oldest order first, despite the enum name; ties
+                    // Ascending open time puts the oldest order first; ties
                     // go to the higher profit.
                     mOrders = mOrders.OrderBy(o => o.OpenTime).ThenByDescending(o => o.Profit);
                     break;

@@ -823,8 +823,8 @@ namespace SmartOrders.UI.ViewModels
         }
 
         /// <summary>
-        /// Inverse of SetChannels: starts from Unknown and ORs in each checked channel, so with
-        /// nothing checked the result is Unknown.
+        /// Inverse of SetChannels: starts from None and ORs in each checked channel, so with
+        /// nothing checked the result is None.
         /// </summary>
         private NewsChannelType GetChannels()
         {
