@@ -84,12 +84,12 @@ namespace SmartOrders.UI.Views
 
         public void CreateLayout(List<INewsInfo> newsInfos)
         {
-            newsContainer.CreateLayout(newsInfos, preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Mailbox);
+            newsContainer.CreateLayout(newsInfos, preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Default);
         }
 
         public void RefreshLayout()
         {
-            newsContainer.RefreshLayout(preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Mailbox);
+            newsContainer.RefreshLayout(preview ? UI.Views.Controls.LayoutMode.Preview : UI.Views.Controls.LayoutMode.Default);
         }
 
         protected override void CloseButtonClick(object sender, RoutedEventArgs e)
