@@ -3,20 +3,15 @@ using NLog;
 using SmartOrders.MT4;
 using SmartOrders.Orders;
 using SmartOrders.Enums;
-using SmartOrders.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using SmartOrders.UI;
-using SmartOrders.Contracts.Interfaces;
-using SmartOrders.Contracts.Enums;
-using SmartOrders.Contracts.Service;
 using DoM.ProxyBridge.Data;
 using CommunityToolkit.Mvvm.Messaging;
 using SmartOrders.UI.Messages;
 using SmartOrders.Messages;
-using SmartOrders.Configuration;
 
 namespace SmartOrders.Domain
 {
@@ -25,7 +20,7 @@ namespace SmartOrders.Domain
     /// each order type. Order, modify, close, timer and capital events reach the helpers only once
     /// the orders are both loaded and validated.
     /// </summary>
-    public class AdvancedOrdersManager : IAdvancedOrdersManager
+    public class AdvancedOrdersManager : IAdvancedOrdersManager, IOrderSink, IInstrumentSink, IMessageVisitor
     {
         private readonly IOrdersProvider ordersProvider;
         private readonly IInstrumentInfoProvider instrumentProvider;
@@ -49,7 +44,7 @@ namespace SmartOrders.Domain
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
 
         private IDisposable unsubscriber;
-        private List<IObserver<Messages.Message>> observers;
+        private List<IObserver<Message>> observers;
 
         public AdvancedOrdersManager(IOrdersProvider ordersProvider, IInstrumentInfoProvider instrumentProvider,
                                      ICommandManager commandManager, IUI ui, IQuoteAggregator quoteAggregator,
@@ -61,7 +56,7 @@ namespace SmartOrders.Domain
             this.ordersConfig = aoc;
             this.quoteAggregator = quoteAggregator;
             this.ui = ui;
-            this.observers = new List<IObserver<Messages.Message>>();
+            this.observers = new List<IObserver<Message>>();
             this.orderHelpers = new Dictionary<AdvancedOrderType, IAdvancedOrdersHelper>();
             Capital = new CapitalHelper();
             advancedOrders = new List<AdvancedOrder>(); 
@@ -454,7 +449,7 @@ namespace SmartOrders.Domain
         /// <summary>
         /// A duplicate observer is not added twice, but it still gets its own unsubscriber.
         /// </summary>
-        public IDisposable Subscribe(IObserver<Messages.Message> observer)
+        public IDisposable Subscribe(IObserver<Message> observer)
         {
             // Check whether observer is already registered. If not, add it and save token.
             if (!observers.Contains(observer))
@@ -462,15 +457,15 @@ namespace SmartOrders.Domain
             return new Unsubscriber(observers, observer);
         }
 
-        public void Notify(Messages.Message message)
+        public void Notify(Message message)
         {
-            foreach (IObserver<Messages.Message> observer in observers)
+            foreach (IObserver<Message> observer in observers)
             {
                 observer.OnNext(message);
             }
         }
 
-        public void Subscribe(IObservable<Messages.Message> observable)
+        public void Subscribe(IObservable<Message> observable)
         {
             if (observable != null)
                 unsubscriber = observable.Subscribe(this);

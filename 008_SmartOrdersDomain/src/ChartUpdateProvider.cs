@@ -1,4 +1,3 @@
-using SmartOrders.Contracts.Interfaces;
 using NLog;
 using System;
 using System.Collections.Generic;

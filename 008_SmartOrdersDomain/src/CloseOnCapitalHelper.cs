@@ -9,7 +9,7 @@ using SmartOrders.Orders;
 
 namespace SmartOrders.Domain {
     /// <summary>
-    /// Closes orders once equity (OnCapital) or the orders' P/L (PnL) reaches the order's amount in
+    /// Closes orders once equity (CloseOnEquity) or the orders' P/L (CloseOnResult) reaches the order's amount in
     /// the chosen direction.
     /// </summary>
     public class CloseOnCapitalHelper : CloseOnParamHelper, ICapitalExecutor {
@@ -32,24 +32,24 @@ namespace SmartOrders.Domain {
             string sign = string.Empty;
 
             switch(closeOnParamOrder.AdvancedOrderType) {
-                case AdvancedOrderType.OnCapital:
+                case AdvancedOrderType.CloseOnEquity:
                     currentAmount = capitalHelper.GetEquity();
                     typeAmount = "equity";
                     break;
-                case AdvancedOrderType.PnL:
+                case AdvancedOrderType.CloseOnResult:
                     currentAmount = capitalHelper.GetOrdersPnL(closeOnParamOrder);
                     typeAmount = "zysku";
                     break;
             }
 
             switch(closeOnParamOrder.AmountCondition) {
-                case OrderCondition.OverOrEqual:
+                case OrderCondition.GreaterEqual:
                     if(currentAmount >= closeOnParamOrder.CloseAmount) {
                         hasToBeClosed = true;
                         sign = "większa";
                     }
                     break;
-                case OrderCondition.UnderOrEqual:
+                case OrderCondition.LesserEqual:
                     if(currentAmount <= closeOnParamOrder.CloseAmount) {
                         hasToBeClosed = true;
                         sign = "mniejsza";
@@ -65,7 +65,7 @@ namespace SmartOrders.Domain {
                 string message = string.Format("Wartość bieżca {0} jest {1} niż parametr w zleceniu \"{2}\".", typeAmount,
                                 sign, closeOnParamOrder.OrderName);
                 Notify(new RefreshMessage(closeOnParamOrder.ID));
-                Notify(new WindowMessage(caption, message, notify: true, receiver: MessageReceiver.Chart, icon: NotifyIcon.Stop));
+                Notify(new WindowMessage(caption, message, successful: true, messageReceiver: MessageReceiver.Window, notifyIcon: NotifyIcon.Warning));
                 log.Info("{0}, {1}", caption, message);
             }
         }
@@ -82,22 +82,22 @@ namespace SmartOrders.Domain {
             decimal currentAmount = default(decimal);
 
             switch(order.AdvancedOrderType) {
-                case AdvancedOrderType.OnCapital:
+                case AdvancedOrderType.CloseOnEquity:
                     currentAmount = capitalHelper.GetEquity();
                     break;
-                case AdvancedOrderType.PnL:
+                case AdvancedOrderType.CloseOnResult:
                     currentAmount = capitalHelper.GetOrdersPnL(order);
                     break;
             }
 
             switch(order.AmountCondition) {
-                case OrderCondition.OverOrEqual:
+                case OrderCondition.GreaterEqual:
                     if(currentAmount >= order.CloseAmount) {
                         msg = "Kwota aktywacji powina być większa od wartości bieżącej";
                         result = false;
                     }
                     break;
-                case OrderCondition.UnderOrEqual:
+                case OrderCondition.LesserEqual:
                     if(currentAmount <= order.CloseAmount) {
                         msg = "Kwota aktywacji powina być mniejsza od wartości bieżącej";
                         result = false;
@@ -119,16 +119,16 @@ namespace SmartOrders.Domain {
             decimal currentAmount = default(decimal);
 
             switch(parameters.OrderType) {
-                case AdvancedOrderType.OnCapital:
+                case AdvancedOrderType.CloseOnEquity:
                     currentAmount = capitalHelper.GetEquity();
                     break;
-                case AdvancedOrderType.PnL:
+                case AdvancedOrderType.CloseOnResult:
                     currentAmount = capitalHelper.GetTotalPnL();
                     //!amount of all positions
                     break;
             }
 
-            CloseOnParamOrder order = new CloseOnParamOrder(parameters.OrderType, null, currentAmount);
+            CloseOnParamOrder order = new CloseOnParamOrder(parameters.OrderType, null, currentAmount, null, false, false, false, null);
             order.ID = DateTime.Now.Ticks;
             order.OrderName = parameters.OrderType.GetLongDescription();
             return order;
@@ -144,21 +144,21 @@ namespace SmartOrders.Domain {
                     bool hasToBeClosed = false;
 
                     switch(curOrder.AdvancedOrderType) {
-                        case AdvancedOrderType.OnCapital:
+                        case AdvancedOrderType.CloseOnEquity:
                             currentAmount = capitalHelper.GetEquity();
                             break;
-                        case AdvancedOrderType.PnL:
+                        case AdvancedOrderType.CloseOnResult:
                             currentAmount = capitalHelper.GetOrdersPnL(curOrder);
                             break;
                     }
 
                     switch(curOrder.AmountCondition) {
-                        case OrderCondition.OverOrEqual:
+                        case OrderCondition.GreaterEqual:
                             if(currentAmount >= curOrder.CloseAmount) {
                                 hasToBeClosed = true;
                             }
                             break;
-                        case OrderCondition.UnderOrEqual:
+                        case OrderCondition.LesserEqual:
                             if(currentAmount <= curOrder.CloseAmount) {
                                 hasToBeClosed = true;
                             }

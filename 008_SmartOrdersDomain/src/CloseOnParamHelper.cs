@@ -6,6 +6,7 @@ using SmartOrders.Data;
 using SmartOrders.Enums;
 using SmartOrders.MT4;
 using SmartOrders.Orders;
+using SmartOrders.CommandResults;
 
 namespace SmartOrders.Domain
 {
@@ -141,7 +142,7 @@ namespace SmartOrders.Domain
                     }
                 }
 
-                if (!isValid) Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, isValid));
+                if (!isValid) Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, isValid, MessageReceiver.OrderManager));
 
                 return isValid;
             }
@@ -189,7 +190,7 @@ namespace SmartOrders.Domain
                 }
 
                 Notify(new SmartOrders.Messages.RefreshMessage(ao.ID));
-                Notify(new SmartOrders.Messages.WindowMessage("Nieprawidłowe parametry zlecenia", message, true, MessageReceiver.LogAndMessageBox, NotifyIcon.Failure));
+                Notify(new SmartOrders.Messages.WindowMessage("Nieprawidłowe parametry zlecenia", message, true, MessageReceiver.OrderManager, NotifyIcon.Error));
             }
 
             return ao.IsRunning;
@@ -208,7 +209,7 @@ namespace SmartOrders.Domain
             var windowTitle = "Start";
             var message = $"Zlecenie \"{order.OrderName}\" zostało uruchomione.";
             Notify(new SmartOrders.Messages.RefreshMessage(order.ID));
-            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.LogAndMessageBox, NotifyIcon.Information));
+            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager, NotifyIcon.Info));
             log.Info("{0}, {1}", windowTitle, message);
 
             // Added after the Remove above so a repeated run does not throw on a duplicate key.
@@ -289,7 +290,7 @@ namespace SmartOrders.Domain
             var windowTitle = "Sukces";
             var message = $"Zlecenie \"{ao.OrderName}\" zostało pomyślnie złożone.";
             Notify(new SmartOrders.Messages.RefreshMessage(ao.ID));
-            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true));
+            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager));
             log.Info("{0}, {1}", windowTitle, message);
         }
 
@@ -305,7 +306,7 @@ namespace SmartOrders.Domain
             var windowTitle = "Sukces";
             var message = $"Zlecenie \"{ao.OrderName}\" zostało pomyślnie zatrzymane.";
             Notify(new SmartOrders.Messages.RefreshMessage(ao.ID));
-            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true));
+            Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager));
             log.Info("{0}, {1}", windowTitle, message);
         }
 
@@ -351,16 +352,16 @@ namespace SmartOrders.Domain
                     var windowTitle = $"Zmiana zlecenia \"{o.OrderName}\"";
                     var message = $"Ze zlecenia \"{o.OrderName}\" usunięty został order o ID: {order.Order}.";
 
-                    // A CloseOnParam order is stopped on any such removal; other types are stopped
+                    // A CloseOnTime order is stopped on any such removal; other types are stopped
                     // only when no tickets remain.
-                    if (o.OrdersToClose.Count == 0 || o.AdvancedOrderType == AdvancedOrderType.CloseOnParam)
+                    if (o.OrdersToClose.Count == 0 || o.AdvancedOrderType == AdvancedOrderType.CloseOnTime)
                     {
                         o.IsRunning = false;
                         windowTitle = $"Deaktywacja zlecenia \"{o.OrderName}\"";
                     }
 
                     Notify(new SmartOrders.Messages.RefreshMessage(o.ID));
-                    Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.LogAndMessageBox, NotifyIcon.Failure));
+                    Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager, NotifyIcon.Error));
                     log.Info("{0}, {1}", windowTitle, message);
                 }
             }
@@ -407,7 +408,7 @@ namespace SmartOrders.Domain
                     {
                         // Close-all replies whose order has no tickets summarise right away; other
                         // replies only give a per-result message.
-                        if (_commandResult.Type == CommandResults.CommandOrderResultType.CloseAll || _commandResult.Type == CommandResults.CommandOrderResultType.CancelAll)
+                        if (_commandResult.Type == CommandResults.CommandOrderResultType.CloseAllEnd || _commandResult.Type == CommandResults.CommandOrderResultType.DeleteAllEnd)
                         {
                             SendSummaryNotify(_commandResult, order);
                         }
@@ -424,7 +425,7 @@ namespace SmartOrders.Domain
         {
             // Results with an empty instrument name, or an instrument that cannot be looked up,
             // give no message and count as failure without raising the error count.
-            if (!string.IsNullOrEmpty(result.InstrumentName) && (result.Type != CommandResults.CommandOrderResultType.Cancel || result.Type != CommandResults.CommandOrderResultType.Close))
+            if (!string.IsNullOrEmpty(result.InstrumentName) && (result.Type != CommandResults.CommandOrderResultType.Delete && result.Type != CommandResults.CommandOrderResultType.Close))
             {
                 var instrumentInfo = instrumentInfoProvider.TryGetInstrumentInfo(result.InstrumentName);
                 if (instrumentInfo != null)
@@ -434,7 +435,7 @@ namespace SmartOrders.Domain
                         orderExecutionErrors[order.ID]++;
 
                     Notify(new SmartOrders.Messages.RefreshMessage(order.ID));
-                    Notify(new SmartOrders.Messages.WindowMessage(title, message, true, MessageReceiver.LogAndMessageBox, isSuccess ? NotifyIcon.Success : NotifyIcon.Warning));
+                    Notify(new SmartOrders.Messages.WindowMessage(title, message, true, MessageReceiver.OrderManager, isSuccess ? NotifyIcon.Success : NotifyIcon.Warning));
 
                     log.Info("{0}, {1}", title, message);
 
@@ -476,7 +477,7 @@ namespace SmartOrders.Domain
                     }
 
                     Notify(new SmartOrders.Messages.RefreshMessage(order.ID));
-                    Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.LogAndMessageBox, icon));
+                    Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager, icon));
 
                     log.Info("{0}, {1}", windowTitle, message);
                 }

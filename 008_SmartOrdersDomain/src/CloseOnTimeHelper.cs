@@ -26,7 +26,7 @@ namespace SmartOrders.Domain
                 var message = $"Czas realizacji w zleceniu \"{order.OrderName}\" musi być większy od czasu bieżącego.";
 
                 Notify(new SmartOrders.Messages.RefreshMessage(order.ID));
-                Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.LogAndMessageBox, NotifyIcon.Failure));
+                Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, true, MessageReceiver.OrderManager, NotifyIcon.Error));
                 log.Info("{0}, {1}", windowTitle, message);
             }
         }
@@ -47,7 +47,7 @@ namespace SmartOrders.Domain
                 }
             }
 
-            if (!isValid) Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, isValid));
+            if (!isValid) Notify(new SmartOrders.Messages.WindowMessage(windowTitle, message, isValid, MessageReceiver.OrderManager));
 
             return isValid;
         }

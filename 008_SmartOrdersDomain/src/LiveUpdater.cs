@@ -1,5 +1,4 @@
 using NLog;
-using SmartOrders.Domain.Configuration;
 using SmartOrders.Domain.Tools;
 using SmartOrders.Domain.Update;
 using System;

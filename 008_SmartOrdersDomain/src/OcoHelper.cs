@@ -6,8 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DoM.ProxyBridge.Data;
 using NLog;
 using SmartOrders.CommandResults;
-using SmartOrders.Comment;
-using SmartOrders.Configuration;
 using SmartOrders.Data;
 using SmartOrders.Enums;
 using SmartOrders.Messages;
@@ -21,7 +19,7 @@ namespace SmartOrders.Domain
 		ISink,
 		IAdvancedOrdersHelper,
 		IObservable<Message>,
-		InstrumentInfoEntities.IInstrumentSink,
+		IInstrumentSink,
 		IClosedOrderSensitive,
 		IModifiedOrderSensitive
 	{
@@ -38,14 +36,14 @@ namespace SmartOrders.Domain
 		private Dictionary<int, OcoState> commandIdToState;
 		private readonly ICommandManager commandManager;
 		private readonly IOrdersProvider ordersProvider;
-		private readonly InstrumentInfoEntities.IInstrumentInfoProvider instrumentProvider;
+		private readonly IInstrumentInfoProvider instrumentProvider;
 		private readonly IQuoteAggregator quoteAggregator;
 		private readonly object mutex;
 		private bool fullLog = true;
 		#endregion
 
 		#region Ctor
-		public OcoHelper(ICommandManager commandManager, InstrumentInfoEntities.IInstrumentInfoProvider instrumentProvider, IOrdersProvider ordersProvider, IQuoteAggregator quoteAggregator)
+		public OcoHelper(ICommandManager commandManager, IInstrumentInfoProvider instrumentProvider, IOrdersProvider ordersProvider, IQuoteAggregator quoteAggregator)
 		{
 			this.commandManager = commandManager;
 			this.instrumentProvider = instrumentProvider;
@@ -75,7 +73,7 @@ namespace SmartOrders.Domain
 			if(q == null)
 			{
 				message = "Dla symbolu " + od.InstrumentName + " nie ma kwotowań. Dodaj symbol do Market Watch";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 
 				return false;
 			}
@@ -89,7 +87,7 @@ namespace SmartOrders.Domain
 			if(oc == OrderCommand.BuyLimit && od.OpenPrice >= ask)
 			{
 				message = "Buy limit powienien być złożony po cenie niższej od bieżącej ceny ask. Ask: " + ask.ToString();
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 
 				return false;
 			}
@@ -97,7 +95,7 @@ namespace SmartOrders.Domain
 			if(oc == OrderCommand.SellLimit && od.OpenPrice <= bid)
 			{
 				message = "Sell limit powienien być złożony po cenie wyższej od bieżcej ceny bid. Bid: " + bid.ToString();
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 
 				return false;
 			}
@@ -105,7 +103,7 @@ namespace SmartOrders.Domain
 			if(oc == OrderCommand.BuyStop && od.OpenPrice <= ask)
 			{
 				message = "Buy Stop powienien być złożony po cenie wyższej od bieżcej ceny ask. Ask: " + ask.ToString();
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 
 				return false;
 			}
@@ -113,7 +111,7 @@ namespace SmartOrders.Domain
 			if(oc == OrderCommand.SellStop && od.OpenPrice >= bid)
 			{
 				message = "Sell Stop powienien być złożony po cenie niższej od bieżcej ceny bid. Bid: " + bid.ToString();
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
@@ -121,28 +119,28 @@ namespace SmartOrders.Domain
 			if((oc == OrderCommand.BuyLimit || oc == OrderCommand.BuyStop) && od.StopLoss > od.OpenPrice && od.StopLoss != decimal.Zero)
 			{
 				message = "Stop Loss powienien być złożony po cenie niższej od ceny kupna.";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
 			if((oc == OrderCommand.BuyLimit || oc == OrderCommand.BuyStop) && od.TakeProfit < od.OpenPrice && od.TakeProfit != decimal.Zero)
 			{
 				message = "Take profit powienien być złożony po cenie wyższej od ceny kupna.";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
 			if((oc == OrderCommand.SellLimit || oc == OrderCommand.SellStop) && od.StopLoss < od.OpenPrice && od.StopLoss != decimal.Zero)
 			{
 				message = "Stop Loss powienien być złożony po cenie wyższej od ceny sprzedaży.";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
 			if((oc == OrderCommand.SellLimit || oc == OrderCommand.SellStop) && od.TakeProfit > od.OpenPrice && od.TakeProfit != decimal.Zero)
 			{
 				message = "Take profit powienien być złożony po cenie niższej od ceny sprzedaży.";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
@@ -150,7 +148,7 @@ namespace SmartOrders.Domain
 			if(od.Lots <= decimal.Zero)
 			{
 				message = "Rozmiar zlecenia musi być większy od zera.";
-				Notify(new WindowMessage(caption, message, false));
+				Notify(new WindowMessage(caption, message, false, MessageReceiver.OrderManager));
 				return false;
 			}
 
@@ -169,7 +167,7 @@ namespace SmartOrders.Domain
 				0,
 				od.StopLoss,
 				od.TakeProfit,
-				SlTpUnit.Prices,
+				SlTpUnit.Absolute,
 				comment,
 				938475520,
 				DateTime.MinValue,
@@ -210,7 +208,7 @@ namespace SmartOrders.Domain
 				message = string.Format("Co najmniej jedno ze zleceń oczekujących w zleceniu \"{0}\" nie istnieje.", oco.OrderName);
 
 
-				Notify(new WindowMessage(title, message, true, MessageReceiver.HistoryTerminal, NotifyIcon.Error));
+				Notify(new WindowMessage(title, message, true, MessageReceiver.Window, NotifyIcon.Error));
 				log.Info("{0}, {1}", title, message);
 
 				return;
@@ -256,7 +254,7 @@ namespace SmartOrders.Domain
 							log.Info("{0}. Usuwam zlecenie {1}.", message, secondOrderId);
 						}
 
-						Notify(new WindowMessage(title, message, true, MessageReceiver.HistoryTerminal, NotifyIcon.Error));
+						Notify(new WindowMessage(title, message, true, MessageReceiver.Window, NotifyIcon.Error));
 					}
 
 					continue;
@@ -449,7 +447,7 @@ namespace SmartOrders.Domain
 
 
 						Notify(new RefreshMessage(oco.ID));
-						Notify(new WindowMessage(title, message, true, MessageReceiver.HistoryTerminal, NotifyIcon.Error));
+						Notify(new WindowMessage(title, message, true, MessageReceiver.Window, NotifyIcon.Error));
 
 						log.Info("Zlecenie o ID {0} będące częścią zlecenia zaawansowanego: \"{1}\" zostało usunięte. Usuwam {2}.", order.Order, oco.OrderName, otherOrderId);
 
@@ -507,7 +505,7 @@ namespace SmartOrders.Domain
 
 
 						Notify(new RefreshMessage(oco.ID));
-						Notify(new WindowMessage(title, message, true, MessageReceiver.HistoryTerminal, NotifyIcon.Info));
+						Notify(new WindowMessage(title, message, true, MessageReceiver.Window, NotifyIcon.Info));
 
 						log.Info("Zlecenie \"{0}\" zostało pomyślnie zrealizowane. Usuwam {1}.", oco.OrderName, otherOrderId);
 
@@ -534,7 +532,7 @@ namespace SmartOrders.Domain
 
 
 						Notify(new RefreshMessage(oco.ID));
-						Notify(new WindowMessage(title, message, true, MessageReceiver.HistoryTerminal, NotifyIcon.Modify));
+						Notify(new WindowMessage(title, message, true, MessageReceiver.Window, NotifyIcon.Info));
 
 						log.Info("{0}, {1}", title, message);
 					}
@@ -548,7 +546,7 @@ namespace SmartOrders.Domain
 		{
 			// Only these two result types take part in OCO bookkeeping. Every other result is
 			// dropped before the lookup.
-			if(commandResult.Type != CommandOrderResultType.DeleteSingleCommandAlreadyDeletedManually && commandResult.Type != CommandOrderResultType.OpenPending)
+			if(commandResult.Type != CommandOrderResultType.DeleteSingle && commandResult.Type != CommandOrderResultType.OpenPending)
 				return;
 
 			CommandResult cr = commandResult;
@@ -567,7 +565,7 @@ namespace SmartOrders.Domain
 			{
 				switch(cr.Type)
 				{
-					case CommandOrderResultType.DeleteSingleCommandAlreadyDeletedManually:
+					case CommandOrderResultType.DeleteSingle:
 						HandleDeleteSingleCommand(cr, ocoState);
 						break;
 					
@@ -602,7 +600,7 @@ namespace SmartOrders.Domain
 				OnOcoFinished(state);
 
 				Notify(new RefreshMessage(state.Oco.ID));
-				Notify(new WindowMessage(title, message, true));
+				Notify(new WindowMessage(title, message, true, MessageReceiver.OrderManager));
 
 				log.Info("{0}, {1}.", title, message);
 			}
@@ -648,7 +646,7 @@ namespace SmartOrders.Domain
 
 
 					Notify(new RefreshMessage(state.Oco.ID));
-					Notify(new WindowMessage(titleSuccess, messageSuccess, success));
+					Notify(new WindowMessage(titleSuccess, messageSuccess, success, MessageReceiver.OrderManager));
 				}
 			}
 			else
@@ -685,7 +683,7 @@ namespace SmartOrders.Domain
 
 
 				Notify(new RefreshMessage(false));
-				Notify(new WindowMessage(titleFail, messageFail, false, MessageReceiver.HistoryTerminal, NotifyIcon.Error));
+				Notify(new WindowMessage(titleFail, messageFail, false, MessageReceiver.Window, NotifyIcon.Error));
 			}
 
 			log.Debug(state.ToString());

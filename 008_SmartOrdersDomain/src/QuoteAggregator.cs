@@ -10,7 +10,7 @@ using SmartOrders.Domain;
 
 namespace SmartOrders.Domain
 {
-    public class QuoteAggregator : IQuoteAggregator
+    public class QuoteAggregator : IQuoteAggregator, IInstrumentSink
     {
         private Dictionary<string, Quote> quoteByName;
 

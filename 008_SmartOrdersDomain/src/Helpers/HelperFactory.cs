@@ -21,10 +21,10 @@ namespace SmartOrders.Domain.Helpers
         /// </summary>
         public void RegisterHelpers(IAdvancedOrdersManager aom)
         {
-            aom.RegisterHelper(AdvancedOrderType.CloseOnProfit, new CloseOnCapitalHelper(commandManager, ordersProvider, instrumentProvider, aom.Capital));
-            aom.RegisterHelper(AdvancedOrderType.CloseOnLoss, new CloseOnCapitalHelper(commandManager, ordersProvider, instrumentProvider, aom.Capital));
+            aom.RegisterHelper(AdvancedOrderType.CloseOnEquity, new CloseOnCapitalHelper(commandManager, ordersProvider, instrumentProvider, aom.Capital));
+            aom.RegisterHelper(AdvancedOrderType.CloseOnResult, new CloseOnCapitalHelper(commandManager, ordersProvider, instrumentProvider, aom.Capital));
             aom.RegisterHelper(AdvancedOrderType.CloseOnTime, new CloseOnTimeHelper(commandManager, ordersProvider, instrumentProvider));
-            aom.RegisterHelper(AdvancedOrderType.OCO, new OcoHelper(commandManager, instrumentProvider, ordersProvider, quoteAggregator));
+            aom.RegisterHelper(AdvancedOrderType.OneCancelsTheOther, new OcoHelper(commandManager, instrumentProvider, ordersProvider, quoteAggregator));
         }
     }
 }

@@ -1,7 +1,6 @@
 using NLog;
 using System;
 using System.Windows;
-using SmartOrders.Main.Converters;
 using SmartOrders.Orders;
 using SmartOrders.UI;
 
