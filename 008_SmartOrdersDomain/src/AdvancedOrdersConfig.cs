@@ -150,13 +150,13 @@ namespace SmartOrders.Domain
             {
                 switch (advancedOrder.AdvancedOrderType)
                 {
-                    case AdvancedOrderType.OCO:
+                    case AdvancedOrderType.OneCancelsTheOther:
                         XElement xoco = GetOCO((OCO)advancedOrder);
                         xOrderSettings.Add(xoco);
                         break;
-                    case AdvancedOrderType.CloseOnParam:
-                    case AdvancedOrderType.SapOrder:
-                    case AdvancedOrderType.MergeOrders:
+                    case AdvancedOrderType.CloseOnTime:
+                    case AdvancedOrderType.CloseOnEquity:
+                    case AdvancedOrderType.CloseOnResult:
                         XElement xCOP = GetCloseOnParamOrder((CloseOnParamOrder)advancedOrder);
                         xOrderSettings.Add(xCOP);
                         break;

@@ -6,6 +6,7 @@ using NLog;
 using SmartOrders.Data;
 using SmartOrders.Domain.Network;
 using SmartOrders.Domain.Utils;
+using SmartOrders.Config;
 
 namespace SmartOrders.Domain {
     /// <summary>
@@ -75,7 +76,7 @@ namespace SmartOrders.Domain {
 
             lock(mutex) {
                 if(packetManager == null)
-                    return RegisterInstrumentResult.ConnectionError;
+                    return RegisterInstrumentResult.ConnectionFailed;
                 
                 InstrumentSettings instrumentSetting;
                 if(config.InstrumentsSettings.TryGetValue(instrumentName, out instrumentSetting) &&  instrumentSetting.DisplayDoMVolume != 0) {
@@ -89,7 +90,7 @@ namespace SmartOrders.Domain {
                         packetManager.WaitForAuthorization(15000);
 
                         if(!packetManager.SendPacket(instrumentPacket))
-                            return RegisterInstrumentResult.ConnectionError;
+                            return RegisterInstrumentResult.ConnectionFailed;
                         
                         if(!subscribedInstruments.ContainsKey(instrumentName)) {
                             subscribedInstruments.Add(instrumentName, 1);
@@ -97,7 +98,7 @@ namespace SmartOrders.Domain {
                         else
                         {
                             subscribedInstruments[instrumentName]++;
-                            return RegisterInstrumentResult.AlreadySubscribed;
+                            return RegisterInstrumentResult.InstrumentAlreadyRegistered;
                         }
 
                                                
@@ -106,14 +107,14 @@ namespace SmartOrders.Domain {
                         if(subscribedInstruments.ContainsKey(instrumentName))
                         {
                             subscribedInstruments[instrumentName]++;
-                            return RegisterInstrumentResult.AlreadySubscribed;
+                            return RegisterInstrumentResult.InstrumentAlreadyRegistered;
                         }
-                        else return RegisterInstrumentResult.ExceedMaxSubscribedInstrumentCount;
+                        else return RegisterInstrumentResult.RegisteredInstrumentsOverflow;
                     }
 
-                    return RegisterInstrumentResult.OK;
+                    return RegisterInstrumentResult.Success;
                 }
-                return RegisterInstrumentResult.WrongInstrumentName;
+                return RegisterInstrumentResult.InvalidInstrumentName;
             }
         }
 

@@ -95,7 +95,7 @@ namespace SmartOrders.Domain
                 }
             }
 
-            return UpdateResult.UpdateInfoFileCorrupted;
+            return UpdateResult.None;
         }
 
         private bool GetUpdateInfoFile()
@@ -186,7 +186,7 @@ namespace SmartOrders.Domain
                                                                                              BelvaNex.Forex.Windows.Controls.BreDialogBoxButton.YesNo,
                                                                                              BelvaNex.Forex.Windows.Controls.BreDialogBoxIcon.Question,
                                                                                              MessageBoxResult.Yes,
-                                                                                             ref msgResult);
+                                                                                             out msgResult);
                     }
 
                     if (msgResult == MessageBoxResult.Yes)

@@ -40,7 +40,7 @@ namespace SmartOrders.Domain
 				{
 					string title = String.Format("OrderID #{0}", orderId);
 
-					var notifyIcon = success ? NotifyIcon.Information : NotifyIcon.Error;
+					var notifyIcon = success ? NotifyIcon.Info : NotifyIcon.Error;
 					DoNotify(notifyIcon, title, shortDescription, longDescription);
 				}
 				catch (Exception e)
@@ -129,7 +129,7 @@ namespace SmartOrders.Domain
 			{
 				var locationID = windowConfig.OrderSettings.NotificationSettings.WindowLocation;
 
-				if (locationID == WindowLocationID.TopLeft || locationID == WindowLocationID.TopRight)
+				if (locationID == WindowLocationID.UpperLeft || locationID == WindowLocationID.UpperRight)
 				{
 					// A TargetTop of zero means no move is pending, so the step starts from the
 					// current Top; otherwise steps accumulate so quick successive notices stack
@@ -252,7 +252,7 @@ namespace SmartOrders.Domain
 
 			switch (locationID)
 			{
-				case WindowLocationID.TopRight:
+				case WindowLocationID.UpperRight:
 					{
 						// Working area is in device pixels while window sizes are in
 						// device-independent units, so coordinates are divided by the DPI scale.
@@ -261,19 +261,19 @@ namespace SmartOrders.Domain
 						point.Y = workingArea.Top / DpiHelper.ScaleY(1.0);
 						break;
 					}
-				case WindowLocationID.BottomRight:
+				case WindowLocationID.LowerRight:
 					{
 						point.X = workingArea.Right / DpiHelper.ScaleX(1.0) - notifyView.Width;
 						point.Y = workingArea.Bottom / DpiHelper.ScaleY(1.0) - notifyView.Height;
 						break;
 					}
-				case WindowLocationID.TopLeft:
+				case WindowLocationID.UpperLeft:
 					{
 						point.X = workingArea.Left / DpiHelper.ScaleX(1.0);
 						point.Y = workingArea.Top / DpiHelper.ScaleY(1.0);
 						break;
 					}
-				case WindowLocationID.BottomLeft:
+				case WindowLocationID.LowerLeft:
 					{
 						point.X = workingArea.Left / DpiHelper.ScaleX(1.0);
 						point.Y = workingArea.Bottom / DpiHelper.ScaleY(1.0) - notifyView.Height;

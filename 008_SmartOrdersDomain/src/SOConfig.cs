@@ -524,26 +524,26 @@ namespace SmartOrders.Domain
             // so 2.9 becomes 2. Every instrument starts with DisplayDoMVolume.None until the group
             // rules below set it.
             list_instruments.ForEach(i => InstrumentsSettings.Add(i.Name, new InstrumentSettings(i.Name, (InstrumentGroup)i.InstrumentGroupId, i.BaseCcy, i.PipPosition, i.CommissionRate, (int)i.MinimumQuantity, i.MinCommission, i.MinCommissionMaxVolume, DisplayDoMVolume.None, (int)i.Multiplier, i.DepositRate)));
-            foreach (InstrumentSettings s in InstrumentsSettings.Where(k => k.Value.InstrumentGroup.Equals(InstrumentGroup.Metal)).Select(k => k.Value))
+            foreach (InstrumentSettings s in InstrumentsSettings.Where(k => k.Value.InstrumentGroup.Equals(InstrumentGroup.Commodities)).Select(k => k.Value))
             {
-                // Within the metal group, names starting with XAG or XAU get GramUnces and every
-                // other metal gets Unce.
+                // Within the metal group, names starting with XAG or XAU get Thousand, and every
+                // other metal gets Thousand too.
                 if (s.Name.StartsWith("XAG") || s.Name.StartsWith("XAU"))
                 {
-                    s.DisplayDoMVolume = DisplayDoMVolume.GramUnces;
+                    s.DisplayDoMVolume = DisplayDoMVolume.Thousand;
                 }
                 else
                 {
-                    s.DisplayDoMVolume = DisplayDoMVolume.Unce;
+                    s.DisplayDoMVolume = DisplayDoMVolume.Thousand;
                 }
             }
             // Stocks and indices share one volume display; all other groups keep None.
             foreach (InstrumentSettings s in InstrumentsSettings.Where(k =>
-                k.Value.InstrumentGroup.Equals(InstrumentGroup.Stock)
-                || k.Value.InstrumentGroup.Equals(InstrumentGroup.Index)
+                k.Value.InstrumentGroup.Equals(InstrumentGroup.EquitiesUS) || k.Value.InstrumentGroup.Equals(InstrumentGroup.EquitiesDE) || k.Value.InstrumentGroup.Equals(InstrumentGroup.EquitiesUK)
+                || k.Value.InstrumentGroup.Equals(InstrumentGroup.Indices)
             ).Select(k => k.Value))
             {
-                s.DisplayDoMVolume = DisplayDoMVolume.Stock;
+                s.DisplayDoMVolume = DisplayDoMVolume.Lot;
             }
         }
         #endregion configuration

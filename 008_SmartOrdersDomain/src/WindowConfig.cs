@@ -128,21 +128,21 @@ namespace SmartOrders.Domain {
 
         /// <summary>
         /// Defaults are the values used when the file is missing or a section is absent: order
-        /// sizes 0.1, 0.5 and 1, pips for SL/TP, percents for P/L, orders not closed.
+        /// sizes 0.1, 0.5 and 1, pips for SL/TP, PLN for P/L, close all as the close action.
         /// </summary>
         private void InitDefaultValues() {
-            WindowLocationID windowLocation = WindowLocationID.BottomRight;
+            WindowLocationID windowLocation = WindowLocationID.LowerRight;
             windowPositions = new Dictionary<string, List<Point>>();
 
             ObservableCollection<decimal> orderSizes = new ObservableCollection<decimal>() { 0.1m, 0.5m, 1m };
 
-            mtwOrderSettings = new OrderSettings(true, true, SlTpUnit.Pips, PLUnit.Percents,false,
-                                HedgeClosePriority.TotalPLEqual,
+            mtwOrderSettings = new OrderSettings(true, true, SlTpUnit.Pips, PLUnit.Pln,false,
+                                HedgeClosePriority.MostProfitableFirst,
                                 preventHedging: false,
-                                closeType: CloseType.DoNotCloseOrders,
+                                closeAction: CloseType.CloseAll,
                                 notificationSettings: new NotificationSettings(true, windowLocation),
                                 orderSizes: orderSizes);
-            chartingSettings = new ChartingSettings(ChartingColor.Orange, true);
+            chartingSettings = new ChartingSettings(ChartingColor.Color, true);
         }
 
         #endregion

@@ -21,6 +21,7 @@ using SmartOrders.UI.Interfaces;
 using System.Threading;
 using System.Windows.Interop;
 using SmartOrders.UI.ViewModels;
+using nint = System.IntPtr;
 
 namespace SmartOrders.Domain
 {

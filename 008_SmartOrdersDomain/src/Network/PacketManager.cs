@@ -193,15 +193,15 @@ namespace SmartOrders.Domain.Network
 			{
 				ConfirmationRegInstrPacket regInstrPacket = packet as ConfirmationRegInstrPacket;
 				// An instrument already registered with the account also counts as subscribed.
-				if (regInstrPacket.Result == RegisterInstrumentResult.AlreadyRegisteredWithAccount || regInstrPacket.Result == RegisterInstrumentResult.OK)
+				if (regInstrPacket.Result == RegisterInstrumentResult.InstrumentAlreadyRegistered || regInstrPacket.Result == RegisterInstrumentResult.Success)
 				{
 					instrumentProvider.SubscribedDoMInstrument(InstrumentConverter.ConvertToMT4Format(regInstrPacket.Instrument));
 				}
 				else
 				{
-					if (regInstrPacket.Result == RegisterInstrumentResult.DuplicateMismatch || regInstrPacket.Result == RegisterInstrumentResult.InvalidInstrument)
+					if (regInstrPacket.Result == RegisterInstrumentResult.RegisteredInstrumentsOverflow || regInstrPacket.Result == RegisterInstrumentResult.InvalidInstrumentName)
 					{
-						instrumentProvider.UnsubsribedDoMInstrument(InstrumentConverter.ConvertToMT4Format(regInstrPacket.Instrument));
+						instrumentProvider.UnsubsribedDoMInstrument(InstrumentConverter.ConvertToMT4Format(regInstrPacket.Instrument), false);
 					}
 					log.Debug(string.Format("Registration instrument failed. (Instrument: {0}, Result = {1})", regInstrPacket.Instrument, regInstrPacket.Result.ToString()));
 				}
@@ -209,9 +209,9 @@ namespace SmartOrders.Domain.Network
 			else if (packet is ConfirmationDeregInstrPacket)
 			{
 				ConfirmationDeregInstrPacket deregInstrPacket = packet as ConfirmationDeregInstrPacket;
-				if (deregInstrPacket.Result == DeregisterInstrumentResult.OK)
+				if (deregInstrPacket.Result == DeregisterInstrumentResult.Success)
 				{
-					instrumentProvider.UnsubsribedDoMInstrument(InstrumentConverter.ConvertToMT4Format(deregInstrPacket.Instrument));
+					instrumentProvider.UnsubsribedDoMInstrument(InstrumentConverter.ConvertToMT4Format(deregInstrPacket.Instrument), false);
 				}
 				else
 				{
