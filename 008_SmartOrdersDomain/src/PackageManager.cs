@@ -149,7 +149,7 @@ namespace SmartOrders.Domain
                     foreach (var entry in zip.Entries)
                     {
                         if (!entry.FullName.EndsWith(Path.DirectorySeparatorChar.ToString()) &&
-                            entry.FullName.EndsWith(Path.AltDirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                            !entry.FullName.EndsWith(Path.AltDirectorySeparatorChar.ToString(), StringComparison.Ordinal))
                         {
                             var fileName = ResolveEntryPath(rootDirectory, entry.FullName);
                             entry.ExtractToFile(fileName, true);
@@ -211,7 +211,7 @@ namespace SmartOrders.Domain
                     foreach (var entry in zip.Entries)
                     {
                         if (!entry.FullName.EndsWith(Path.DirectorySeparatorChar.ToString()) &&
-                            entry.FullName.EndsWith(Path.AltDirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                            !entry.FullName.EndsWith(Path.AltDirectorySeparatorChar.ToString(), StringComparison.Ordinal))
                         {
                             var fileName = ResolveEntryPath(rootDirectory, entry.FullName);
                             entry.ExtractToFile(fileName, true);
