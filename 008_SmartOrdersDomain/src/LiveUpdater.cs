@@ -1,5 +1,4 @@
 using NLog;
-using SmartOrders.Domain.Configuration;
 using SmartOrders.Domain.Tools;
 using SmartOrders.Domain.Update;
 using System;
@@ -96,7 +95,7 @@ namespace SmartOrders.Domain
                 }
             }
 
-            return UpdateResult.UpdateInfoFileCorrupted;
+            return UpdateResult.None;
         }
 
         private bool GetUpdateInfoFile()
@@ -187,7 +186,7 @@ namespace SmartOrders.Domain
                                                                                              BelvaNex.Forex.Windows.Controls.BreDialogBoxButton.YesNo,
                                                                                              BelvaNex.Forex.Windows.Controls.BreDialogBoxIcon.Question,
                                                                                              MessageBoxResult.Yes,
-                                                                                             ref msgResult);
+                                                                                             out msgResult);
                     }
 
                     if (msgResult == MessageBoxResult.Yes)
