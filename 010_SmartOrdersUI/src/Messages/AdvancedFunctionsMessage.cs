@@ -72,6 +72,11 @@ namespace SmartOrders.UI.Messages
 
         public ObservableCollection<decimal> OrderSizes { get; set; }
 
+        /// <summary>
+        /// The sending panel's InternalId: the token its dialogs (MDialogMessage) are received on.
+        /// </summary>
+        public string InternalId { get; set; }
+
         #endregion
     }
 }

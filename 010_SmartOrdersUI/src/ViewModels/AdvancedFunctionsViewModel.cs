@@ -48,9 +48,8 @@ namespace SmartOrders.UI.ViewModels
             messageBox.Icon = BreDialogBoxIcon.Information;
             messageBox.Caption = "Zapisanie zmian";
 
-            // Shown by whichever recipient is registered for MDialogMessage. With no recipient,
-            // nothing is displayed.
-            WeakReferenceMessenger.Default.Send(messageBox);
+            // Shown by the panel that opened this window, which receives dialogs on its InternalId.
+            WeakReferenceMessenger.Default.Send(messageBox, advancedOrders.InternalId);
         }
     }
 }

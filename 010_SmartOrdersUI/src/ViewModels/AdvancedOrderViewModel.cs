@@ -78,10 +78,10 @@ namespace SmartOrders.UI.ViewModels
                 { 
                     isRunning = value; 
                     RaisePropertyChanged(() => IsRunning);
-                    // VisualOrderState depends on IsRunning. StartButtonTemplate and
-                    // PauseButtonTemplate also depend on it, but no notification is raised for
-                    // them here.
+                    // VisualOrderState and the start/pause button templates depend on IsRunning.
                     RaisePropertyChanged(() => VisualOrderState);
+                    RaisePropertyChanged(() => StartButtonTemplate);
+                    RaisePropertyChanged(() => PauseButtonTemplate);
                 } 
             }
         }

@@ -38,6 +38,7 @@ namespace SmartOrders.UI.ViewModels
         private readonly ISOConfig soConfig;
         private DispatcherTimer eaEnabledTimer;
         private bool eaEnabled;
+        public readonly string InternalId;
 
 
         private bool modified;
@@ -115,6 +116,7 @@ namespace SmartOrders.UI.ViewModels
             {
                 Instrument = msg.Instrument;
             }
+            InternalId = msg.InternalId;
             // Sized in the constructor before any binding exists, so the field is set directly and
             // no change notification is raised.
             lotSizeFractionPlaces = 2;
@@ -288,9 +290,7 @@ namespace SmartOrders.UI.ViewModels
         {
             var index = (int)selectedOrder;
 
-            // Because of <= an index equal to Count passes this check, and the orders[index]
-            // lookup then throws ArgumentOutOfRangeException.
-            if (index <= orders.Count() && index >= 0)
+            if (index < orders.Count() && index >= 0)
             {
                 // A running order has to be paused before it can be removed; the user gets a
                 // dialog instead and the list stays as it is.
@@ -299,7 +299,7 @@ namespace SmartOrders.UI.ViewModels
                     var message = new MDialogMessage("Nie można usunąć aktywnego zlecenia.\nAby usunąć zlecenie należy je najpierw zatrzymać", null);
                     message.Caption = "Błąd w usuwaniu zlecenia.";
                     message.Icon = BreDialogBoxIcon.Warning;
-                    WeakReferenceMessenger.Default.Send(message);
+                    WeakReferenceMessenger.Default.Send(message, InternalId);
                 }
                 else
                 {
@@ -370,8 +370,7 @@ namespace SmartOrders.UI.ViewModels
         protected void OnSelectionChanged(object obj)
         {
             var index = (int)obj;
-            // Because of <= this also accepts an index equal to Count.
-            if (index <= orders.Count() && index >= 0)
+            if (index < orders.Count() && index >= 0)
             {
                 lastIndex = index;
             }
@@ -461,7 +460,7 @@ namespace SmartOrders.UI.ViewModels
                 msg.Icon = BreDialogBoxIcon.Warning;
             }
             
-            WeakReferenceMessenger.Default.Send(msg);
+            WeakReferenceMessenger.Default.Send(msg, InternalId);
         }
 
         public void VisitRefreshMessage(RefreshMessage message)

@@ -589,7 +589,7 @@ namespace SmartOrders.UI.ViewModels
             InstrumentSettings instrumentSettings = null;
             soConfig.InstrumentsSettings.TryGetValue(instrumentName, out instrumentSettings);
             WeakReferenceMessenger.Default.Send(new AdvancedFunctionsMessage(instrumentName, bidPrice, askPrice, instrumentInfoProvider,
-                ordersManager, quoteAggregator, ordersProvider, soConfig, instrumentInfo, instrumentSettings, OrderSizes));
+                ordersManager, quoteAggregator, ordersProvider, soConfig, instrumentInfo, instrumentSettings, OrderSizes) { InternalId = InternalId }, InternalId);
         }
 
         protected virtual void OnStopLossCheckChanged(object isCheckedObj)

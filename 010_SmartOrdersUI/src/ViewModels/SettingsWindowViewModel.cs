@@ -623,11 +623,11 @@ namespace SmartOrders.UI.ViewModels
                 new ChartColorViewModel(SmartOrders.Config.ChartingColor.Monochrome) 
             };
 
-            // Only Green and Blue are mapped; any other stored colour leaves ChartingColor null,
-            // and Confirm then dereferences it.
+            // Any stored colour other than Monochrome (e.g. 0) is shown as Color, the default, so
+            // Confirm always has a colour.
             if(chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Monochrome)
                 ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Monochrome);
-            else if (chartingSettings.ChartingColor == SmartOrders.Config.ChartingColor.Color)
+            else
                 ChartingColor = new ChartColorViewModel(SmartOrders.Config.ChartingColor.Color);
 
             // Must run after OrderSizes is filled so CanAdd and CanRemove reflect the loaded

@@ -71,7 +71,7 @@ namespace SmartOrders.UI.Views
             WeakReferenceMessenger.Default.Send(new ArchiveNewsWindowStateMessage(false));
             // viewModel can be null when SetViewModel was never called, for example when the
             // window is closed straight away.
-            WeakReferenceMessenger.Default.Unregister<ArchiveNewsWindowStateMessage>(this);
+            WeakReferenceMessenger.Default.UnregisterAll(this);
             if (viewModel != null)
                 viewModel.Cleanup();
         }
