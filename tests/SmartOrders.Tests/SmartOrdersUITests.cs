@@ -142,6 +142,12 @@ namespace SmartOrders.Tests
             Assert.Equal(ChartingColor.Monochrome, saved.ChartingOptions.ChartingColor);
             Assert.Equal(NewsChannelType.Training | NewsChannelType.MacroAnalysis, saved.NewsSettings.Channels);
             Assert.Equal("http://127.0.0.1/news", saved.NewsSettings.NewsInfoUri);
+
+            // A stored colour outside the enum (0) is confirmed as the default Color.
+            WeakReferenceMessenger.Default.Register<SettingsSaveMessage>(recipient, (r, m) => saved = m);
+            new SettingsWindowViewModel(order, new ChartingSettings(0, true), new NewsSettings(null, 0), "EURPLN").ConfirmCommand.Execute(null);
+            WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            Assert.Equal(ChartingColor.Color, saved.ChartingOptions.ChartingColor);
         }
 
         private static Meta4Order Order(int id, OrderCommand type, decimal lots, decimal profit, int day) =>

@@ -16,6 +16,8 @@ namespace SmartOrders.Tests
 {
     using UpdateResult = SmartOrders.SmartUpdate.Model.UpdateResult;
 
+    // Changes the working directory, which DomainTests deletes on Dispose: never in parallel.
+    [Collection("CurrentDirectory")]
     public class SmartUpdateTests : IDisposable
     {
         private readonly string temp = Path.Combine(Path.GetTempPath(), "su-" + Guid.NewGuid().ToString("N"));
