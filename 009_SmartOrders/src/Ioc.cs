@@ -44,7 +44,7 @@ namespace SmartOrders
 		    serviceCollection.AddScoped<ILiveUpdater, LiveUpdater>();
 			serviceCollection.AddScoped<INewsService, NewsService>();
 		    serviceCollection.AddScoped<INotificationManager, NotificationManager>();
-			serviceCollection.AddScoped<ICharting, Charting>();
+			serviceCollection.AddScoped<ICharting, Domain.Charting>();
 			serviceCollection.AddScoped<IAdvancedOrdersConfig, AdvancedOrdersConfig>();
 		    serviceCollection.AddScoped<IWindowFinder, WindowFinder>();
 
