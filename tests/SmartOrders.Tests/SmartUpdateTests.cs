@@ -16,6 +16,7 @@ namespace SmartOrders.Tests
 {
     using UpdateResult = SmartOrders.SmartUpdate.Model.UpdateResult;
 
+    [Collection("CurrentDirectory")]
     public class SmartUpdateTests : IDisposable
     {
         private readonly string temp = Path.Combine(Path.GetTempPath(), "su-" + Guid.NewGuid().ToString("N"));
