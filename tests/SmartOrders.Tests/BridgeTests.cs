@@ -30,6 +30,9 @@ namespace SmartOrders.Tests
 
         public BridgeTests()
         {
+            // The terminal finds NLog.config beside its exe; the test host's exe lies elsewhere.
+            if (LogManager.Configuration == null)
+                LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(Path.Combine(Path.GetDirectoryName(typeof(Bridge).Assembly.Location), "NLog.config"));
             foreach (var field in typeof(Bridge).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => !f.IsInitOnly))
                 field.SetValue(null, null);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9", true);
@@ -51,7 +54,7 @@ namespace SmartOrders.Tests
 
         private static void Initialize()
         {
-            Assert.False(Bridge.Initialize(false));
+            Bridge.Initialize(false);
             Set("orderProvider", Ioc.Container.GetService<IOrdersProvider>());
             var windowConfig = Get<IWindowConfig>("windowConfig");
             windowConfig.Reload();

@@ -45,7 +45,7 @@ namespace SmartOrders.Tests
             config.Reload();
             dom = new DoMManager(instruments, config);
 
-            proxy = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DoMProxy.exe")}\" {port}")
+            proxy = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "DoMProxy.exe")}\" {port}")
                 { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
             proxy.OutputDataReceived += (s, e) => { if (e.Data != null) lock (printed) printed.Add(e.Data); };
             proxy.BeginOutputReadLine();
