@@ -106,7 +106,7 @@ namespace SmartOrders.Domain {
             }
 
             if(!result)
-                Notify(new WindowMessage(caption, msg, result, default(MessageReceiver), default(NotifyIcon)));
+                Notify(new WindowMessage(caption, msg, result, MessageReceiver.OrderManager, NotifyIcon.Warning));
             return result;
         }
 

@@ -237,6 +237,14 @@ namespace SmartOrders.Tests
             var onEquity = (CloseOnParamOrder)manager.MakeOrder(new AdvancedOrderParameters(AdvancedOrderType.CloseOnEquity));
             Assert.Equal(1010m, onEquity.CloseAmount);
             // The panel's view model writes its values into the made order (CloseOnParamConverter).
+            // A start whose condition already holds is refused with a warning to the open window.
+            var messages = new Observer();
+            manager.Subscribe(messages);
+            onEquity.DeepCopyFrom(new CloseOnParamOrder(AdvancedOrderType.CloseOnEquity, null, 1000m, OrderCondition.GreaterEqual, true, false, false, null) { ID = 1 });
+            manager.SetOrders(new List<AdvancedOrder> { onEquity });
+            manager.ActivateOrder(onEquity);
+            var refused = messages.Received.OfType<Messages.WindowMessage>().Single();
+            Assert.Equal((false, NotifyIcon.Warning, false), (onEquity.IsRunning, refused.NotifyIcon, refused.Successful));
             onEquity.DeepCopyFrom(new CloseOnParamOrder(AdvancedOrderType.CloseOnEquity, null, 1100m, OrderCondition.GreaterEqual, true, false, false, null) { ID = 1 });
             var onResult = (CloseOnParamOrder)manager.MakeOrder(new AdvancedOrderParameters(AdvancedOrderType.CloseOnResult));
             onResult.DeepCopyFrom(new CloseOnParamOrder(AdvancedOrderType.CloseOnResult, null, -50m, OrderCondition.LesserEqual, false, false, false,
@@ -261,6 +269,14 @@ namespace SmartOrders.Tests
             instruments.UpdateAggregation("EURUSD", 0.1m, -50m, -50m, 1m, 1m, 1.1m, 1000m);
             Assert.Equal(7, commands.TryGetCloseOrderCommand("EURUSD").Order);
             Assert.False(onEquity.IsRunning || onResult.IsRunning);
+        }
+
+        private class Observer : IObserver<Messages.Message>
+        {
+            public readonly List<Messages.Message> Received = new List<Messages.Message>();
+            public void OnNext(Messages.Message value) => Received.Add(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
         }
 
         [Fact]

@@ -912,6 +912,8 @@ namespace SmartOrders.UI.ViewModels
                 {
                     isSizeValid = value;
                     RaisePropertyChanged(() => IsSizeValid);
+                    RaisePropertyChanged(() => IsBuyEnabled);
+                    RaisePropertyChanged(() => IsSellEnabled);
                 }
             }
         }
@@ -1515,6 +1517,7 @@ namespace SmartOrders.UI.ViewModels
             RaisePropertyChanged(() => FormattedTotalAverage);
             RaisePropertyChanged(() => FormattedDayHighPrice);
             RaisePropertyChanged(() => FormattedDayLowPrice);
+            RaisePropertyChanged(() => FormattedMarginRequired);
         }
 
         private void SetOrderSize()
