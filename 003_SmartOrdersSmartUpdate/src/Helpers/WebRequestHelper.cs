@@ -48,7 +48,9 @@ namespace SmartOrders.SmartUpdate.Helpers
             {
                 try
                 {
-                    var response = (HttpWebResponse)request.GetResponse();
+                    using (var response = (HttpWebResponse)request.GetResponse())
+                    {
+                    }
                 }
                 catch
                 {
