@@ -84,7 +84,7 @@ namespace SmartOrders.Domain
                     log.Info("ConfirmUpdating");
                     ConfirmUpdating(dispatcher);
                 }
-                else if (CurrentVersion <= updateInfo.NewestVersion)
+                else if (CurrentVersion < updateInfo.NewestVersion)
                 {
                     var uri = new Uri(updateInfo.PackageUri);
                     var updatePackagePath = Path.Combine(updatePackageDirectory, Path.GetFileName(uri.LocalPath));

@@ -65,6 +65,9 @@ namespace SmartOrders.Tests
             probe.Start();
             var root = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
+            // The installed version is that of SmartOrders.dll beside the running program, else 0.0.
+            var dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmartOrders.dll");
+            var installed = File.Exists(dll) ? System.Reflection.AssemblyName.GetAssemblyName(dll).Version : new Version();
             var listener = new HttpListener();
             listener.Prefixes.Add(root);
             listener.Start();
@@ -75,7 +78,8 @@ namespace SmartOrders.Tests
                     var context = listener.GetContext();
                     var body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath == "/UpdateInfo.xml"
                         ? "<config><package version600=\"9.9.9.9\" uri=\"" + root + "pkg/package.zip\"/></config>"
-                        : context.Request.Url.AbsolutePath == "/Broken.xml" ? "<config><package version600=\"x\"/></config>" : "PK-package");
+                        : context.Request.Url.AbsolutePath == "/Broken.xml" ? "<config><package version600=\"x\"/></config>"
+                        : context.Request.Url.AbsolutePath == "/Installed.xml" ? "<config><package version600=\"" + installed + "\" uri=\"" + root + "pkg/package.zip\"/></config>" : "PK-package");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -99,6 +103,11 @@ namespace SmartOrders.Tests
                 File.WriteAllText(configPath, "<config version=\"9\"><liveUpdate updateInfoUri=\"" + root + "Broken.xml\"/></config>");
                 updater.ReloadConfig();
                 Assert.Equal(UpdateResult.None, updater.Update(p => UpdateResult.Success, temp));
+
+                // The installed version is the newest one: nothing is downloaded or installed again.
+                File.WriteAllText(configPath, "<config version=\"9\"><liveUpdate updateInfoUri=\"" + root + "Installed.xml\"/></config>");
+                updater.ReloadConfig();
+                Assert.Equal(UpdateResult.None, updater.Update(p => UpdateResult.Success, temp + Path.DirectorySeparatorChar));
             }
             finally
             {

@@ -51,7 +51,7 @@ namespace SmartOrders.SmartUpdate.Services
             log.Info("In the update method");
             if (GetUpdateInfoFile())
             {
-                if (CurrentVersion <= updateInfo.NewestVersion)
+                if (CurrentVersion < updateInfo.NewestVersion)
                 {
                     var packageUri = new Uri(updateInfo.PackageUri);
                     string updatePackagePath = Path.Combine(updatePackageDirectory, Path.GetFileName(packageUri.LocalPath));
