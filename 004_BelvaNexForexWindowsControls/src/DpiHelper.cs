@@ -97,8 +97,8 @@ namespace BelvaNex.Forex.Windows.Controls
 
 		public static void Scale(ref double x, ref double y)
 		{
-			// This overload checks source alone, unlike the int one, and does not round.
-			if (source is not null)
+			// This overload checks source the same way as the int one, but does not round.
+			if (source is not null && source.CompositionTarget is not null)
 			{
 				x *= source.CompositionTarget.TransformToDevice.M11;
 				y *= source.CompositionTarget.TransformToDevice.M22;
@@ -112,7 +112,7 @@ namespace BelvaNex.Forex.Windows.Controls
 
 				source = sources[0];
 
-				if (source is not null)
+				if (source is not null && source.CompositionTarget is not null)
 				{
 					Scale(ref x, ref y);
 				}
