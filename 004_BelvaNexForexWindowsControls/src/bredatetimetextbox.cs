@@ -24,7 +24,7 @@ namespace BelvaNex.Forex.Windows.Controls
             typeof(BreDateTimeTextBox), new PropertyMetadata(9999, new PropertyChangedCallback(MaxValueChangedCallback)));
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(int),
-            typeof(BreDateTimeTextBox), new PropertyMetadata(1));
+            typeof(BreDateTimeTextBox), new PropertyMetadata(1, new PropertyChangedCallback(ValueChangedCallback)));
         #endregion
 
         #region Properties
@@ -65,6 +65,12 @@ namespace BelvaNex.Forex.Windows.Controls
         #endregion
 
         #region Callbacks
+        static void ValueChangedCallback(DependencyObject source, DependencyPropertyChangedEventArgs ea)
+        {
+            if (source is BreDateTimeTextBox @this)
+                @this.Text = @this.GetStringValue((int)ea.NewValue);
+        }
+
         static void MaxValueChangedCallback(DependencyObject source, DependencyPropertyChangedEventArgs ea)
         {
             var @this = source as BreDateTimeTextBox;
@@ -73,7 +79,7 @@ namespace BelvaNex.Forex.Windows.Controls
                 // A value that no longer fits falls back to MinValue instead of being clamped to
                 // the new maximum. For example, Day 31 becomes 1 when the maximum drops to 30.
                 if (@this.Value > @this.MaxValue)
-                    @this.Value = @this.MinValue;
+                    @this.SetValue(@this.MinValue);
 
                 // This re-pads the text, because a new MaxValue can change the width.
                 @this.Text = @this.GetStringValue(@this.Value);
@@ -104,6 +110,7 @@ namespace BelvaNex.Forex.Windows.Controls
             this.AddHandler(UIElement.GotFocusEvent, new RoutedEventHandler(SelectAllText), true);
 
             this.InitLayout();
+            this.Text = this.GetStringValue(this.Value);
         }
         #endregion
 
