@@ -28,11 +28,12 @@ namespace SmartOrders
         }
 
         /// <summary>
-        /// Writes outside the lock; an existing id is overwritten rather than added twice.
+        /// Writes under the lock; an existing id is overwritten rather than added twice.
         /// </summary>
         public void UpdateOrderPnL(int id, decimal currentPnL)
         {
-            orderIdToProfit[id] = currentPnL;
+            lock (mutex)
+                orderIdToProfit[id] = currentPnL;
         }
 
         public void UpdateTotalPnL(decimal totalPnL)
@@ -83,11 +84,14 @@ namespace SmartOrders
             if (!cop.CloseAll && !cop.CloseAllMarket && cop.CloseAllPending == false)
             {
                 result = 0;
-                foreach (var id in orderIdToProfit.Keys)
+                lock (mutex)
                 {
-                    if (cop.OrdersToClose.Where(o => o.Order == id).Any())
+                    foreach (var id in orderIdToProfit.Keys)
                     {
-                        result += orderIdToProfit[id];
+                        if (cop.OrdersToClose.Where(o => o.Order == id).Any())
+                        {
+                            result += orderIdToProfit[id];
+                        }
                     }
                 }
             }
