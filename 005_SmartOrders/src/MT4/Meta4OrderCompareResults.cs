@@ -14,12 +14,11 @@ namespace SmartOrders.MT4
         DifferentOrder = 64,
         OpenTimeChanged = 128,
         /// <summary>
-        /// Composite values: CommissionChanged is 352, so testing it with HasFlag also matches
-        /// ProfitChanged and DifferentOrder.
+        /// CommissionChanged is the single bit 256.
         /// </summary>
-        CommissionChanged = 256 | 64 | 32,
+        CommissionChanged = 256,
         /// <summary>
-        /// SwapChanged is 800 and shares bits 256 and 32 with CommissionChanged.
+        /// SwapChanged is 800 and shares bit 256 with CommissionChanged.
         /// </summary>
         SwapChanged = 512 | 256 | 32,
         //Execution logic related changes in order properties
