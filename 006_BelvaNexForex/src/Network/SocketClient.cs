@@ -407,7 +407,25 @@ namespace BelvaNex.Forex.Network
         {
             // Receivers reach the posted callback as its state object, so one delegate serves
             // every receiver.
-            var postCallback = new SendOrPostCallback((r) => action((ISocketClientReceiver)r));
+            var postCallback = new SendOrPostCallback((r) =>
+            {
+                try
+                {
+                    action((ISocketClientReceiver)r);
+                }
+                catch (DisconnectClientException ex)
+                {
+                    log.Debug("Caught Disconnect client exception - disconnecting client");
+
+                    try
+                    {
+                        tcpClient.Close();
+                    }
+                    catch
+                    { }
+                    OnDisconnected(false, ex);
+                }
+            });
 
             foreach (var receiver in GetReceiversSafe())
             {
