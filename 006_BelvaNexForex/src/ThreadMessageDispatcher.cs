@@ -25,6 +25,7 @@ public class ThreadMessageDispatcher
         while (true)
         {
             Action action = actionQueue.Take(tokenSource.Token);
+            action();
         }
     }
 
