@@ -2321,7 +2321,7 @@ internal unsafe partial class Module1
                             // If the larger reallocation runs out of memory, this fallback tries
                             // again with room for only four more slots. A second out-of-memory
                             // failure reaches the outer catch, and the function then returns -1.
-                            System.IntPtr block = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(new System.IntPtr(begin), new System.IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            System.IntPtr block = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(new System.IntPtr(begin), new System.IntPtr((int)(*__pexit_list_size * 4 + 16)));
                             // end is moved by the same offset it had from the old block. It must
                             // be rebased before begin is replaced.
                             end = (delegate*<void>*)((nint)block.ToPointer() - (nint)begin + (nint)end);
