@@ -107,8 +107,8 @@ namespace SmartOrders.Domain
 		}
 
 		/// <summary>
-		/// Closes every overlay but leaves the chartOrders lists in place, so a later Start adds
-		/// new overlays next to the closed ones.
+		/// Closes every overlay and empties the chartOrders lists, so a later Start rebuilds
+		/// them from the orders provider.
 		/// </summary>
 		private void Stop()
 		{
@@ -121,6 +121,7 @@ namespace SmartOrders.Domain
 				{
 					CloseChartOrder(chartOrder);
 				}
+				b.Value.Clear();
 			}
 
 			if (timer != null)
@@ -275,7 +276,7 @@ namespace SmartOrders.Domain
 				}
 			}
 
-			// Overlays are closed but remain in their per-ticket lists.
+			// Overlays are closed and removed from their per-ticket lists.
 			CloseAllChartOrdersForChart(chartHandle);
 		}
 
@@ -302,6 +303,7 @@ namespace SmartOrders.Domain
 						CloseChartOrder(chartOrder);
 					}
 				}
+				b.Value.RemoveAll(o => o.Chart.ChartHandle == chartHandle);
 			}
 		}
 
