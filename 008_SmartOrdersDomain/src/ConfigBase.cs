@@ -46,7 +46,7 @@ namespace SmartOrders.Domain
             catch (Exception ex)
             {
                 // Log any exception that occurs while saving.
-                log.Debug(ex.Message);
+                log.Error(ex, "Error while saving configuration file");
             }
             finally
             {
