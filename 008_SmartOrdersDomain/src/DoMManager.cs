@@ -47,7 +47,10 @@ namespace SmartOrders.Domain {
         }
 
         private void SubscribeAllInstruments() {
-            foreach(KeyValuePair<string, int> kvp in subscribedInstruments) {
+            List<KeyValuePair<string, int>> snapshot;
+            lock(mutex)
+                snapshot = new List<KeyValuePair<string, int>>(subscribedInstruments);
+            foreach(KeyValuePair<string, int> kvp in snapshot) {
                 var instrumentPacket = new DoM.ProxyBridge.Data.RegistrationInstrumentPacket(
                     InstrumentConverter.ConvertFromMT4Format(kvp.Key));
 
@@ -58,7 +61,10 @@ namespace SmartOrders.Domain {
         }
 
         private void UnsubscribeAllInstruments() {
-            foreach(KeyValuePair<string, int> kvp in subscribedInstruments) {
+            List<KeyValuePair<string, int>> snapshot;
+            lock(mutex)
+                snapshot = new List<KeyValuePair<string, int>>(subscribedInstruments);
+            foreach(KeyValuePair<string, int> kvp in snapshot) {
                 instrumentProvider.UnsubsribedDoMInstrument(kvp.Key, true);
             }
         }
