@@ -40,7 +40,7 @@ namespace SmartOrders.Domain.Tools
         }
 
         /// <summary>
-        /// Fire and forget: the response is neither returned nor disposed, and errors are
+        /// Fire and forget: the response is disposed without being returned, and errors are
         /// swallowed.
         /// </summary>
         public static Task SendRequestAsync(HttpWebRequest request)
@@ -49,7 +49,7 @@ namespace SmartOrders.Domain.Tools
             {
                 try
                 {
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    using (HttpWebResponse response = (HttpWebResponse)request.GetResponse()) { }
                 }
                 catch { }
             });
