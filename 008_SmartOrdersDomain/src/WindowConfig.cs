@@ -197,8 +197,8 @@ namespace SmartOrders.Domain {
             List<Point> positions;
             foreach(XElement xPosition in xPositions.Elements("position")) {
                 string instrument = xPosition.Attribute("instrument").Value;
-                int x = (int)xPosition.Attribute("x");
-                int y = (int)xPosition.Attribute("y");
+                double x = (double)xPosition.Attribute("x");
+                double y = (double)xPosition.Attribute("y");
 
                 if(!windowPositions.TryGetValue(instrument, out positions)) {
                     positions = new List<Point>();

@@ -325,11 +325,14 @@ namespace SmartOrders.Tests
             var window = new WindowConfig();
             window.OrderSettings = new OrderSettings(false, true, SlTpUnit.Absolute, PLUnit.PipsPerDeciLot, true, HedgeClosePriority.OldestFirst, true,
                 CloseType.DeleteAllPending, new NotificationSettings(true, WindowLocationID.UpperLeft), new System.Collections.ObjectModel.ObservableCollection<decimal> { 0.2m });
+            // A panel moved on a scaled screen has a fractional position.
+            window.WindowPositions = new Dictionary<string, List<System.Windows.Point>> { ["EURUSD"] = new List<System.Windows.Point> { new System.Windows.Point(10.5, 20.25) } };
             var windowLoaded = new WindowConfig();
             windowLoaded.Reload();
             var s = windowLoaded.OrderSettings;
             Assert.Equal((false, SlTpUnit.Absolute, PLUnit.PipsPerDeciLot, HedgeClosePriority.OldestFirst, CloseType.DeleteAllPending, WindowLocationID.UpperLeft, 0.2m),
                 (s.ConfirmOrders, s.SlTpUnit, s.PLUnit, s.HedgeClosePriority, s.CloseAction, s.NotificationSettings.WindowLocation, s.OrderSizes.Single()));
+            Assert.Equal(new System.Windows.Point(10.5, 20.25), windowLoaded.WindowPositions["EURUSD"].Single());
 
             var advanced = new AdvancedOrdersConfig();
             advanced.LoadOrders(42, false);
