@@ -32,7 +32,7 @@ namespace SmartOrders.UI.Converters
             {
                 // Parsing is case-insensitive. On failure the result is the integer 0, not an
                 // enum.
-                _value = (Enum)Enum.Parse(typeof(Enum), value.ToString(), true);
+                _value = (Enum)Enum.Parse(Nullable.GetUnderlyingType(targetType) ?? targetType, value.ToString(), true);
             }
             catch (Exception e)
             {
