@@ -30,10 +30,10 @@ namespace SmartOrders.UI.Converters
         }
 
         /// <summary>
-        /// Matches digits followed by an optional space and a k or m unit, in either case, anywhere
-        /// in the text.
+        /// Matches a number, optionally with a decimal point, followed by an optional space and a k
+        /// or m unit, in either case, anywhere in the text.
         /// </summary>
-        static readonly Regex valueRegex = new Regex(@"(?<val>[\d]+) *(?<unit>[kKmM])");
+        static readonly Regex valueRegex = new Regex(@"(?<val>\d*\.?\d+) *(?<unit>[kKmM])");
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -54,13 +54,13 @@ namespace SmartOrders.UI.Converters
                 {
                     try
                     {
-                        int val = int.Parse(m.Groups["val"].Value);
+                        decimal val = decimal.Parse(m.Groups["val"].Value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
                         string newSize = m.Groups["unit"].Value.ToLowerInvariant();
                         if (newSize == "k") val = val * 1000;
                         else if (newSize == "m") val = val * 1000000;
-                        // Overflow is silently possible in unchecked context, for example very
-                        // large "m" values.
-                        return (decimal)val;
+                        // Overflow, for example from very large "m" values, throws and falls back
+                        // to the minimum value.
+                        return val;
                     }
                     catch
                     {
