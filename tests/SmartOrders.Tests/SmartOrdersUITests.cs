@@ -48,7 +48,7 @@ namespace SmartOrders.Tests
         };
 
         private static CalculatorViewModel Calculator(InstrumentGroup group, string name, string baseCurrency, string quoted,
-            decimal bid, decimal ask, decimal size, decimal rate)
+            decimal bid, decimal ask, decimal size, decimal rate, object sender = null)
         {
             var info = new InstrumentInfo(name, 0.0001m, 4, 100000, 0, 0, 10m, -2m, 1m, 0, 0.01m);
             var infoProvider = new Fake<IInstrumentInfoProvider>((m, a) => m == "TryGetInstrumentInfo" ? info : null);
@@ -56,7 +56,7 @@ namespace SmartOrders.Tests
                 ? quoted.Split(' ').ToList()
                 : (object)(Quotes.TryGetValue((string)a[0], out var q) ? q : null));
             var settings = new InstrumentSettings(name, group, baseCurrency, -4, rate, 1, 5m, 10m);
-            return new CalculatorViewModel(name, bid, ask, size, settings, infoProvider.Object, quotes.Object, new object());
+            return new CalculatorViewModel(name, bid, ask, size, settings, infoProvider.Object, quotes.Object, sender ?? new object());
         }
 
         [Theory]
@@ -98,7 +98,8 @@ namespace SmartOrders.Tests
         [Fact]
         public void CalculatorMarginSpreadAndPipValueFollowPriceAndSize()
         {
-            var vm = Calculator(InstrumentGroup.Forex, "EURPLN", "EUR", "EURPLN", 4.3000m, 4.3002m, 0.1m, 0.0001m);
+            var panel = new object();
+            var vm = Calculator(InstrumentGroup.Forex, "EURPLN", "EUR", "EURPLN", 4.3000m, 4.3002m, 0.1m, 0.0001m, panel);
             Assert.Equal(1m, vm.PointValue);                          // size * tick value
             Assert.Equal(0.1m * 0.0002m * 10m * 10000m, vm.SpreadValue);
             Assert.Equal(0m, vm.MarginRequired);                      // none until a price arrives
@@ -109,6 +110,11 @@ namespace SmartOrders.Tests
             Assert.Equal(0.1m * (vm.Commission / 1m + 0.0004m * 10000m), vm.EffectiveSpread);
             vm.OnPriceChanged("GBPPLN", 5m, 5m, 1m, 9999m);           // not a key instrument
             Assert.Equal(200m, vm.MarginRequired);
+
+            // The panel's size passes through zero and the margin follows the new size.
+            WeakReferenceMessenger.Default.Send(new SizeChangedMessage(0m, panel));
+            WeakReferenceMessenger.Default.Send(new SizeChangedMessage(0.2m, panel));
+            Assert.Equal(400m, vm.MarginRequired);
         }
 
         [Fact]

@@ -32,6 +32,7 @@ namespace SmartOrders.UI.ViewModels
         decimal effectiveSpreadValue;
         decimal pointValue;
         decimal marginRequired;
+        decimal unitMarginRequired;
         decimal contractValue;
         decimal swapLong;
         decimal swapShort;
@@ -375,7 +376,7 @@ namespace SmartOrders.UI.ViewModels
         /// </summary>
         public void OnPriceChanged(string instrumentName, decimal bid, decimal ask, decimal spread, decimal marginRequired)
         {
-            if (instrument.SensitiveTo(instrumentName))
+            if (instrument != null && instrument.SensitiveTo(instrumentName))
             {
                 Quote quote;
                 if (keyQuotes.TryGetValue(instrumentName, out quote))
@@ -403,6 +404,7 @@ namespace SmartOrders.UI.ViewModels
                     instrument.Update(bid, ask);
                     // The margin supplied by the callback is per unit of contract size, so it is
                     // scaled here.
+                    unitMarginRequired = marginRequired;
                     MarginRequired = marginRequired * ContractSize;
                 }
                 ContractValue = instrument.ContractValue();
@@ -436,9 +438,8 @@ namespace SmartOrders.UI.ViewModels
         /// </summary>
         void OnSizeChanged(object sender, SizeChangedMessage msg)
         {
-            if (this.sender == msg.Sender)
+            if (this.sender == msg.Sender && instrument != null)
             {
-                var oldContractSize = ContractSize;
                 ContractSize = msg.ContractSize;
 
                 SpreadValue = ContractSize * (instrument.Ask - instrument.Bid) * instrumentInfo.TickValue * (decimal)(Math.Pow(10, instrumentInfo.Digits));
@@ -447,10 +448,9 @@ namespace SmartOrders.UI.ViewModels
                 SwapShort = ContractSize * instrumentInfo.SwapShort * instrumentInfo.TickValue;
 
                 ContractValue = instrument.ContractValue();
-                // The existing margin is scaled by the ratio of new to old size. Example: a 1000
-                // margin at size 2 becomes 1500 at size 3. An old size of zero throws
-                // DivideByZeroException.
-                MarginRequired = marginRequired * ContractSize / oldContractSize;
+                // The last per-unit margin is scaled by the new size. Example: a per-unit
+                // margin of 500 becomes 1500 at size 3.
+                MarginRequired = unitMarginRequired * ContractSize;
                 Commission = instrument.Commission();
                 RecalculateEffectiveSpread();
             }
