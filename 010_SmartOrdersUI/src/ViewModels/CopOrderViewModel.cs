@@ -63,6 +63,12 @@ namespace SmartOrders.UI.ViewModels
             return OrderId == obj.OrderId;
         }
 
+        public override bool Equals(object obj)
+        {
+            var other = obj as CopOrderViewModel;
+            return other != null && Equals(other);
+        }
+
         /// <summary>
         /// The id is used as the hash, consistent with Equals.
         /// </summary>
