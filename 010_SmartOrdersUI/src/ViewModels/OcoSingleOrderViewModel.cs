@@ -88,6 +88,7 @@ namespace SmartOrders.UI.ViewModels
                 {
                     this.order.OpenPrice = value;
                     RaisePropertyChanged(() => Rate);
+                    RaisePropertyChanged(() => FormattedRate);
                     SendContentChanged(true);
                     RiseContentChangedEvent();
                 }
@@ -106,6 +107,7 @@ namespace SmartOrders.UI.ViewModels
                 {
                     this.order.StopLoss = value;
                     RaisePropertyChanged(() => StopLoss);
+                    RaisePropertyChanged(() => FormattedStopLoss);
                     SendContentChanged(true);
                     RiseContentChangedEvent();
                 }
@@ -156,6 +158,7 @@ namespace SmartOrders.UI.ViewModels
                 {
                     this.order.TakeProfit = value;
                     RaisePropertyChanged(() => TakeProfit);
+                    RaisePropertyChanged(() => FormattedTakeProfit);
                     SendContentChanged(true);
                     RiseContentChangedEvent();
                 }
