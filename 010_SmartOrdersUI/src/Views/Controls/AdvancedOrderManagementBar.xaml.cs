@@ -33,7 +33,7 @@ namespace SmartOrders.UI.Views.Controls
         private static void OnOrderFullNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var dp = d as AdvancedOrderManagementBar;
-            dp.orderTypeTextBox.Text = e.NewValue.ToString();
+            dp.orderTypeTextBox.Text = e.NewValue?.ToString() ?? "";
         }
 
         /// <summary>
