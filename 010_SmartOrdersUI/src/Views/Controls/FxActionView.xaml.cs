@@ -55,7 +55,7 @@ namespace SmartOrders.UI.Views.Controls
         private static void FormattedPriceChanged(DependencyObject source, DependencyPropertyChangedEventArgs ea)
         {
             if ((source is FxActionView dpV) == false) return;
-            dpV.SetPrice(ea.NewValue.ToString());
+            dpV.SetPrice(ea.NewValue?.ToString());
         }
 
         #endregion
