@@ -493,6 +493,12 @@ namespace SmartOrders.UI.Views.Controls
             {
                 // UseShellExecute is needed so that .NET opens the URL in the default browser
                 // instead of treating it as an executable.
+                if (e.Uri.Scheme != Uri.UriSchemeHttp && e.Uri.Scheme != Uri.UriSchemeHttps)
+                {
+                    e.Handled = true;
+                    return;
+                }
+
                 Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 
                 e.Handled = true;
