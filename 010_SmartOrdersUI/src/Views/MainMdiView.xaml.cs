@@ -190,7 +190,8 @@ namespace SmartOrders.UI.Views
 			window.SetViewModel(new AdvancedOrdersViewModel(msg));
 			// Modeless, unlike settings, so the panel stays usable while the window is open.
 			window.Show();
-			WeakReferenceMessenger.Default.Register<ActiveOrdersExistMessage>(this, OnActiveOrdersExistMessage);
+			if (!WeakReferenceMessenger.Default.IsRegistered<ActiveOrdersExistMessage>(this))
+				WeakReferenceMessenger.Default.Register<ActiveOrdersExistMessage>(this, OnActiveOrdersExistMessage);
 		}
 
 		private void OnNewsArchiveMessage(object sender, NewsArchiveMessage msg)
