@@ -187,7 +187,8 @@ namespace SmartOrders.UI.Views
 
             // Registered after the window is shown, so the answer about existing orders that
             // arrives later is picked up by OnActiveOrdersExistMessage.
-            WeakReferenceMessenger.Default.Register<ActiveOrdersExistMessage>(this, OnActiveOrdersExistMessage);
+            if (!WeakReferenceMessenger.Default.IsRegistered<ActiveOrdersExistMessage>(this))
+                WeakReferenceMessenger.Default.Register<ActiveOrdersExistMessage>(this, OnActiveOrdersExistMessage);
         }
 
         private void OnNewsArchiveMessage(object sender, NewsArchiveMessage msg)
