@@ -118,7 +118,10 @@ public partial class DecimalUpDown
         var val = (int)ea.NewValue;
         decimalUpDown.decimalTextBox.FractionPlaces = val;
         // Need to reset all values, because otherwise it can happen that number grows and user can not make it smaller
-        if (decimalUpDown.tempStepPosition.HasValue) decimalUpDown.StepPosition = decimalUpDown.tempStepPosition.Value;
+        if (decimalUpDown.tempStepPosition.HasValue)
+            decimalUpDown.StepPosition = Math.Abs(decimalUpDown.tempStepPosition.Value) > val
+                ? -1 * val
+                : decimalUpDown.tempStepPosition.Value;
         if (decimalUpDown.Value != decimal.Zero) decimalUpDown.decimalTextBox.SetFormattedDecimalValue(decimalUpDown.Value);
     }
 
