@@ -198,7 +198,8 @@ public class IntegerTextBox : WatermarkTextBox
     protected override void OnPreviewKeyDown(KeyEventArgs e)
     {
         base.OnPreviewKeyDown(e);
-        if (Key.V == e.Key && Keyboard.Modifiers == ModifierKeys.Control)
+        if ((Key.V == e.Key && Keyboard.Modifiers == ModifierKeys.Control) ||
+            (Key.Insert == e.Key && Keyboard.Modifiers == ModifierKeys.Shift))
         {
             // Captures the pre-paste text so that an invalid paste can be rolled back.
             originText = Text;

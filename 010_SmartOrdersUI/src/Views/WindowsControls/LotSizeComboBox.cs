@@ -185,6 +185,7 @@ public class LotSizeComboBox : MtwComboBox
         // Paste and space are blocked, because pasted text would skip the per-character regex
         // check.
         if ((Key.V == e.Key && Keyboard.Modifiers == ModifierKeys.Control) ||
+            (Key.Insert == e.Key && Keyboard.Modifiers == ModifierKeys.Shift) ||
             Key.Space == e.Key )
         {
             e.Handled = true;
