@@ -1,5 +1,5 @@
-// Stand-in for the depth-of-market proxy server that the plug-in's DoMManager / PacketManager (008)
-// connects to over TCP. Built on BelvaNex.Forex.Network (006) and the DoM.ProxyBridge.Data packets (002):
+// Stand-in for the depth-of-market proxy server that the plug-in's DoMManager / PacketManager (SmartOrders.Domain)
+// connects to over TCP. Built on BelvaNex.Forex.Network and the DoM.ProxyBridge.Data packets:
 // it authorizes clients with AuthKeyGenerator, answers pings with a new seed, confirms instrument
 // (de)registrations and relays the order books read from standard input to the clients subscribed
 // to them. Start: DoMProxy.exe <port>. Input, one line each:

@@ -1,4 +1,4 @@
-// Stand-in for the trading terminal's part (the expert and the native module 007_part/src/Module1.cs):
+// Stand-in for the trading terminal's part (the expert and the native module NativeModule/src/Module1.cs):
 // it loads the plug-in (SmartOrders.dll) and calls SmartOrders.Bridge the way the expert does, one
 // call per line of standard input, and prints what each call returns, or the exception it throws.
 // Input: a call name and its arguments separated by spaces; "quoted text" keeps spaces; "" is an

@@ -23,7 +23,7 @@ using Xunit;
 namespace SmartOrders.Tests
 {
     /// <summary>
-    /// The 008 services as Ioc builds them and WindowManager joins them. Tests that need the
+    /// The SmartOrders.Domain services as Ioc builds them and WindowManager joins them. Tests that need the
     /// working directory (experts\files) share one collection.
     /// </summary>
     [Collection("CurrentDirectory")]
