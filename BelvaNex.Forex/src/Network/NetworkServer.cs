@@ -68,9 +68,9 @@ namespace BelvaNex.Forex.Network
             try
             {
                 lock(mutex) {
-                    var clients = tcpListener.EndAcceptTcpClient(ar);
-                    log.Info("Client connected from {0}", clients.Client.RemoteEndPoint);
-                    OnClientConnected(clients);
+                    var client = tcpListener.EndAcceptTcpClient(ar);
+                    log.Info("Client connected from {0}", client.Client.RemoteEndPoint);
+                    OnClientConnected(client);
                 }
             }
             catch (ObjectDisposedException)
@@ -110,8 +110,7 @@ namespace BelvaNex.Forex.Network
 
         public TcpClient GetConnectedClient()
         {
-            var client = connectedClientsQueue.Take();
-            return client;
+            return connectedClientsQueue.Take();
         }
 
         public void Dispose()

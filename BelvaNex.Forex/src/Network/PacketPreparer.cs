@@ -14,8 +14,8 @@ namespace BelvaNex.Forex.Network
         {
             var memoryStream = new MemoryStream();
             var writer = new BinaryWriter(memoryStream);
-            writer.Write((int)0);
-            writer.Write((int)0);
+            writer.Write(0);
+            writer.Write(0);
             return writer;
         }
 
@@ -23,7 +23,7 @@ namespace BelvaNex.Forex.Network
         {
             writer.BaseStream.Position = 0;
             writer.Write((int)writer.BaseStream.Length);
-            writer.Write((int)packetId);
+            writer.Write(packetId);
             writer.BaseStream.Position = 0;
         }
 

@@ -84,7 +84,7 @@ namespace BelvaNex.Forex.Network
             {
                 if (receiveBuffer.Count < 8) return;
 
-                receiveBuffer.CopyTo(0, messageLengthBuffer, 0, 4);
+                receiveBuffer.CopyTo(MessageLengthStartSection, messageLengthBuffer, 0, 4);
                 int messageLength = BitConverter.ToInt32(messageLengthBuffer, 0);
                 if (messageLength < MessageIdEndSection + 1)
                 {
@@ -95,7 +95,7 @@ namespace BelvaNex.Forex.Network
                 }
                 if (messageLength > receiveBuffer.Count) return;
 
-                receiveBuffer.CopyTo(4, messageIdBuffer, 0, 4);
+                receiveBuffer.CopyTo(MessageIdStartSection, messageIdBuffer, 0, 4);
                 int messageId = BitConverter.ToInt32(messageIdBuffer, 0);
 
                 var packetBuffer = new byte[messageLength];

@@ -58,9 +58,9 @@ namespace BelvaNex.Forex.Network
 
             // The state object carries the client and context into the continuation, which reads
             // them back from AsyncState.
-            var pingAndPlayingSleep = Task.Factory.FromAsync<IPAddress, int>(client.BeginConnect, client.EndConnect, remoteEndPoint.Address, remoteEndPoint.Port, new ClientConnectionState(client, syncCtx));
+            var connectTask = Task.Factory.FromAsync<IPAddress, int>(client.BeginConnect, client.EndConnect, remoteEndPoint.Address, remoteEndPoint.Port, new ClientConnectionState(client, syncCtx));
 
-            var whenConnected = pingAndPlayingSleep.ContinueWith((t) =>
+            return connectTask.ContinueWith((t) =>
             {
                 var clientState = (ClientConnectionState)t.AsyncState;
 
@@ -70,8 +70,6 @@ namespace BelvaNex.Forex.Network
 
                 return new SocketClient(clientState.Client, clientState.SyncCtx);
             });
-
-            return whenConnected;
         }
 
         /// <summary>

@@ -69,19 +69,17 @@ namespace BelvaNex.Forex.Threading
 
         private void InvokeCallback(ContextCallbackItem callbackItem)
         {
-            var cbi = callbackItem;
-            
             try
             {
-                cbi.Callback(cbi.State);
+                callbackItem.Callback(callbackItem.State);
             }
             catch (Exception ex)
             {
-                cbi.SetException(ex);
+                callbackItem.SetException(ex);
             }
             finally
             {
-                if (cbi.FinishedHandle != null) cbi.FinishedHandle.Set();
+                if (callbackItem.FinishedHandle != null) callbackItem.FinishedHandle.Set();
             }
         }
 
