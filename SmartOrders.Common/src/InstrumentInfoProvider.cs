@@ -12,7 +12,7 @@ namespace SmartOrders
     {
         void OnPriceChanged(string instrumentName, decimal bid, decimal ask, decimal spread, decimal marginRequired);
         void OnInfoChanged(InstrumentInfo info);
-        void OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPLWithCommisson, decimal totalPipsPL, decimal totalAverage, decimal balance);
+        void OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPL, decimal totalPipsPLWithCommission, decimal totalAverage, decimal balance);
         void OnDepthOfMarketChanged(DoM.ProxyBridge.Data.OrderBookPacket orderBook);
         void OnSubcribedDoMInstrument();
         /// <summary>

@@ -132,11 +132,11 @@ namespace SmartOrders.Domain
         /// <param name="totalPosition"></param>
         /// <param name="totalPL"></param>
         /// <param name="totalPLWithCommission"></param>
-        /// <param name="totalPipsPLWithCommisson"></param>
         /// <param name="totalPipsPL"></param>
+        /// <param name="totalPipsPLWithCommission"></param>
         /// <param name="totalAverage"></param>
         /// <param name="balance"></param>
-        public void OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPLWithCommisson, decimal totalPipsPL, decimal totalAverage, decimal balance)
+        public void OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPL, decimal totalPipsPLWithCommission, decimal totalAverage, decimal balance)
         {
         }
 

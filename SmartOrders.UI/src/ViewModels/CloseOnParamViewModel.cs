@@ -604,7 +604,7 @@ namespace SmartOrders.UI.ViewModels
         void IInstrumentSink.OnPriceChanged(string instrumentName, decimal bid, decimal ask, decimal spread, decimal marginRequired) { }
         void IInstrumentSink.OnInfoChanged(InstrumentInfo info) { }
 
-        void IInstrumentSink.OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPLWithCommisson, decimal totalPipsPL, decimal totalAverage, decimal balance)
+        void IInstrumentSink.OnAggregationChanged(decimal totalPosition, decimal totalPL, decimal totalPLWithCommission, decimal totalPipsPL, decimal totalPipsPLWithCommission, decimal totalAverage, decimal balance)
         {
             // The balance is stored before recomputing so equity uses the new figure.
             currentBalance = balance;
