@@ -21,14 +21,13 @@ using SmartOrders.UI.Interfaces;
 using System.Threading;
 using System.Windows.Interop;
 using SmartOrders.UI.ViewModels;
-using nint = System.IntPtr;
 
 namespace SmartOrders.Domain
 {
     public class WindowManager : IWindowManager, IDisposable
     {
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
-        private nint mdiClientHandle;
+        private IntPtr mdiClientHandle;
 
         private bool isScript;
         private int localThreadId;
@@ -53,9 +52,9 @@ namespace SmartOrders.Domain
 
         private volatile bool initializedSuccessfully;
         private Dispatcher uiDispatcher;
-        private readonly Dictionary<nint, WindowHostBase> pinnedWindowsByChartHandle;
-        private readonly Dictionary<nint, WindowHostBase> unpinnedWindowByWindowHandle;
-        private readonly Dictionary<nint, WindowHostBase> unpinnedWindowByChartHandle;
+        private readonly Dictionary<IntPtr, WindowHostBase> pinnedWindowsByChartHandle;
+        private readonly Dictionary<IntPtr, WindowHostBase> unpinnedWindowByWindowHandle;
+        private readonly Dictionary<IntPtr, WindowHostBase> unpinnedWindowByChartHandle;
         private readonly ManualResetEventSlim initializationDoneEvent;
         private DispatcherTimer updateGuiTimer;
 
@@ -63,7 +62,7 @@ namespace SmartOrders.Domain
         private AccountSettings accountSettings;
 
 
-        public nint MainWindowHandle
+        public IntPtr MainWindowHandle
         {
             get;
             private set;
@@ -109,9 +108,9 @@ namespace SmartOrders.Domain
             this.newsService = newsService;
             this.initializationDoneEvent = new ManualResetEventSlim(false);
 
-            this.pinnedWindowsByChartHandle = new Dictionary<nint, WindowHostBase>();
-            this.unpinnedWindowByWindowHandle = new Dictionary<nint, WindowHostBase>();
-            this.unpinnedWindowByChartHandle = new Dictionary<nint, WindowHostBase>();
+            this.pinnedWindowsByChartHandle = new Dictionary<IntPtr, WindowHostBase>();
+            this.unpinnedWindowByWindowHandle = new Dictionary<IntPtr, WindowHostBase>();
+            this.unpinnedWindowByChartHandle = new Dictionary<IntPtr, WindowHostBase>();
 
             helperFactory = new HelperFactory(commandManager, ordersProvider, instrumentProvider, quoteAggregator);
 
@@ -185,7 +184,7 @@ namespace SmartOrders.Domain
         /// </summary>
         private void SaveGuiPosition(object sender, EventArgs e)
         {
-            Dictionary<string, List<Point>> instrumentByPosition = new Dictionary<string, List<Point>>();
+            Dictionary<string, List<Point>> positionsByInstrument = new Dictionary<string, List<Point>>();
             
             lock (unpinnedWindowByWindowHandle)
             {
@@ -194,21 +193,21 @@ namespace SmartOrders.Domain
                     WindowHostBase mdiWindow = unpinnedWindow.Value;
                     
                     List<Point> points;
-                    if (!instrumentByPosition.ContainsKey(mdiWindow.ParentInstrument))
+                    if (!positionsByInstrument.ContainsKey(mdiWindow.ParentInstrument))
                     {
                         points = new List<Point>();
-                        instrumentByPosition[mdiWindow.ParentInstrument] = points;
+                        positionsByInstrument[mdiWindow.ParentInstrument] = points;
                     }
                     else
                     {
-                        points = instrumentByPosition[mdiWindow.ParentInstrument];
+                        points = positionsByInstrument[mdiWindow.ParentInstrument];
                     }
                     
                     points.Add(new Point(mdiWindow.PositionX, mdiWindow.PositionY));
                 }
             }
             
-            windowConfig.WindowPositions = instrumentByPosition;
+            windowConfig.WindowPositions = positionsByInstrument;
             
             //Update window state cache
             lock (unpinnedWindowByChartHandle)
@@ -239,23 +238,23 @@ namespace SmartOrders.Domain
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
             
-            var mainInfo = windowFinder.GetMainWindowHandle();
+            var mainWindowHandle = windowFinder.GetMainWindowHandle();
             // Without the main window no panel can be parented. The event is set anyway so
             // Initialize stops waiting, but initializedSuccessfully stays false.
-            if (mainInfo == nint.Zero)
+            if (mainWindowHandle == IntPtr.Zero)
             {
                 log.Error("Could not find main window handle");
                 initializationDoneEvent.Set();
                 return;
             }
-            MainWindowHandle = mainInfo;
+            MainWindowHandle = mainWindowHandle;
 
             uiDispatcher = Dispatcher.CurrentDispatcher;
 
-            mdiClientHandle = windowFinder.GetContainerHandle(mainInfo);
+            mdiClientHandle = windowFinder.GetContainerHandle(mainWindowHandle);
             // A missing container is not fatal. Panels are then only opened pinned, and unpinning
             // is refused.
-            if (mdiClientHandle == nint.Zero)
+            if (mdiClientHandle == IntPtr.Zero)
             {
                 log.Error("Could not find mdi client handle");
             }
@@ -263,11 +262,11 @@ namespace SmartOrders.Domain
             log.Debug("Mdi client handle: {0:X}", mdiClientHandle.ToInt64());
 
             // Attach this thread input to the mdi client with chart handle
-            if (mdiClientHandle != nint.Zero)
+            if (mdiClientHandle != IntPtr.Zero)
             {
                 localThreadId = Kernel32.GetCurrentThreadId();
-                int integer = 0;
-                guiThreadId = User32.GetWindowThreadProcessId(mdiClientHandle, ref integer);
+                int processId = 0;
+                guiThreadId = User32.GetWindowThreadProcessId(mdiClientHandle, ref processId);
 
                 // Joining input queues with the terminal's GUI thread lets focus and keyboard
                 // input move between the hosted panels and the charts.
@@ -331,14 +330,14 @@ namespace SmartOrders.Domain
         }
 
         /// <summary>
-        /// EnumWindows callback. The pointer must be a GCHandle to a List&lt;nint&gt;, and
+        /// EnumWindows callback. The pointer must be a GCHandle to a List&lt;IntPtr&gt;, and
         /// returning true keeps the enumeration going.
         /// </summary>
-        static bool EnumWindow(nint handle, nint pointer)
+        static bool EnumWindow(IntPtr handle, IntPtr pointer)
         {
             // http://msdn.microsoft.com/en-us/library/windows/desktop/ms633498(v=vs.85).aspx
             GCHandle gch = GCHandle.FromIntPtr(pointer);
-            List<nint> list = gch.Target as List<nint>;
+            List<IntPtr> list = gch.Target as List<IntPtr>;
 
             if (list == null)
             {
@@ -365,7 +364,7 @@ namespace SmartOrders.Domain
         /// starts fresh. In that case the entry is overwritten with a default state and the panel
         /// opens pinned.
         /// </summary>
-        public void CreateWindow(string instrumentName, nint chartHandle)
+        public void CreateWindow(string instrumentName, IntPtr chartHandle)
         {
             if (windowStateCache.TryGetValue(chartHandle, out IWindowState windowState) &&
                 instrumentName == windowState.InstrumentState.InstrumentName)
@@ -387,7 +386,7 @@ namespace SmartOrders.Domain
             }            
         }
         
-        public void CreateMdiWindow(string instrumentName, nint chartHandle, int x = 0, int y = 0, InstrumentState instrumentState = null)
+        public void CreateMdiWindow(string instrumentName, IntPtr chartHandle, int x = 0, int y = 0, InstrumentState instrumentState = null)
         {
             // 230x210 is the fallback size, used only when measuring against a 650x400 limit does
             // not give a valid size.
@@ -488,7 +487,7 @@ namespace SmartOrders.Domain
         /// that clips its children, so the hosted panel draws over it without flicker. The panel
         /// sits at 5,18 with a size of 240x202 inside the chart.
         /// </summary>
-        public void CreatePinWindow(string instrumentName, nint chartHandle, InstrumentState instrumentState = null)
+        public void CreatePinWindow(string instrumentName, IntPtr chartHandle, InstrumentState instrumentState = null)
         {
             log.Debug("Creating on pin window");
             InvokeOnDispatcherSafe(() =>
@@ -503,7 +502,7 @@ namespace SmartOrders.Domain
                 User32.SetWindowLongPtr(
                     chartHandle,
                     GetWindowLongIndex.GWL_STYLE,
-                    (nint)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren));
+                    (IntPtr)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren));
                 
                 log.Debug("Creating pin view");
                 
@@ -569,7 +568,7 @@ namespace SmartOrders.Domain
 
         //The probability of both chart and window handles colliding for mdi and pin window is virtually zero 
         //because they are assigned out of the same pool.
-        public void ClosePinWindow(nint chartHandle)
+        public void ClosePinWindow(IntPtr chartHandle)
         {
             InvokeOnDispatcherSafe(() =>
             {
@@ -592,7 +591,7 @@ namespace SmartOrders.Domain
         /// Callers must pass the window handle paired with chartHandle, because each dictionary is
         /// cleared by its own key.
         /// </summary>
-        public void CloseMdiWindow(nint chartHandle, nint windowHandle)
+        public void CloseMdiWindow(IntPtr chartHandle, IntPtr windowHandle)
         {
             InvokeOnDispatcherSafe(() =>
             {
@@ -616,7 +615,7 @@ namespace SmartOrders.Domain
         /// A pinned panel is looked for first. Each close is queued again on the dispatcher, so it
         /// runs after this action returns.
         /// </summary>
-        public void CloseWindowByChartHandle(nint chartHandle)
+        public void CloseWindowByChartHandle(IntPtr chartHandle)
         {
             InvokeOnDispatcherSafe(() =>
             {
@@ -642,7 +641,7 @@ namespace SmartOrders.Domain
         /// The close and create requests are queued one after the other, so the free panel is gone
         /// before the pinned panel is added.
         /// </summary>
-        public void PinWindow(string instrumentName, nint chartHandle, nint windowHandle, InstrumentState instrumentState)
+        public void PinWindow(string instrumentName, IntPtr chartHandle, IntPtr windowHandle, InstrumentState instrumentState)
         {
             InvokeOnDispatcherSafe(() =>
             {
@@ -651,7 +650,7 @@ namespace SmartOrders.Domain
             });
         }
 
-        public void UnpinWindow(string instrumentName, nint chartHandle, InstrumentState instrumentState)
+        public void UnpinWindow(string instrumentName, IntPtr chartHandle, InstrumentState instrumentState)
         {
             InvokeOnDispatcherSafe(() =>
             {
@@ -673,9 +672,9 @@ namespace SmartOrders.Domain
         /// value to pass to DockChart. The parent is hidden while the chart floats as a top-level
         /// overlapped window.
         /// </summary>
-        public nint UndockChart(string instrumentName, nint chartHandle)
+        public IntPtr UndockChart(string instrumentName, IntPtr chartHandle)
         {
-            nint windowHandle = User32.GetParent(chartHandle);
+            IntPtr windowHandle = User32.GetParent(chartHandle);
             if (windowHandle == IntPtr.Zero)
             {
                 log.Error("Could not undock chart. It has no parent");
@@ -684,7 +683,7 @@ namespace SmartOrders.Domain
 
             log.Debug<string, int>("Undocking chart. Name: {0}. ChartHandle: {1:X}", instrumentName, chartHandle.ToInt32());
 
-            nint style = (nint)(WindowStyles.ClipSiblings | WindowStyles.ClipChildren | WindowStyles.Visible | WindowStyles.OverlappedWindow);
+            IntPtr style = (IntPtr)(WindowStyles.ClipSiblings | WindowStyles.ClipChildren | WindowStyles.Visible | WindowStyles.OverlappedWindow);
             User32.SetParent(chartHandle, IntPtr.Zero);
             User32.SetWindowLongPtr(chartHandle, GetWindowLongIndex.GWL_STYLE, style);
             User32.ShowWindow(windowHandle, ShowWindowCommand.Hide);
@@ -696,12 +695,11 @@ namespace SmartOrders.Domain
         /// parent should be the handle returned by UndockChart. The chart becomes a child again and
         /// its parent is shown.
         /// </summary>
-        public void DockChart(string instrumentName, nint chartHandle, nint parent)
+        public void DockChart(string instrumentName, IntPtr chartHandle, IntPtr parent)
         {
             try
             {
-                nint windowHandle = parent;
-                if (windowHandle == IntPtr.Zero)
+                if (parent == IntPtr.Zero)
                 {
                     log.Error("Could not undock chart. It has no parent");
                     return;
@@ -709,10 +707,10 @@ namespace SmartOrders.Domain
 				
                 log.Debug<string, int>("Docking chart. Name: {0}. ChartHandle: {1:X}", instrumentName, chartHandle.ToInt32());
 
-                nint style = (nint)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren);
+                IntPtr style = (IntPtr)(WindowStyles.Child | WindowStyles.Visible | WindowStyles.ClipChildren);
                 User32.SetParent(chartHandle, parent);
                 User32.SetWindowLongPtr(chartHandle, GetWindowLongIndex.GWL_STYLE, style);
-                User32.ShowWindow(windowHandle, ShowWindowCommand.Show);
+                User32.ShowWindow(parent, ShowWindowCommand.Show);
             }
             catch (Exception e)
             {
