@@ -278,12 +278,12 @@ namespace SmartOrders.Domain.Network
 		private PacketFactory[] GetPacketHandlers()
 		{
 			// Only ids 1024 to 1028 have factories; every other slot stays null.
-			PacketFactory[] packetHandlers = new PacketFactory[1029];
-			packetHandlers[1024] = delegate() { return new OrderBookPacket(); };
-			packetHandlers[1025] = delegate() { return new ConfirmationRegInstrPacket(); };
-			packetHandlers[1026] = delegate() { return new ConfirmationDeregInstrPacket(); };
-			packetHandlers[1027] = delegate() { return new PingReplyPacket(); };
-			packetHandlers[1028] = delegate() { return new AuthorizationResultPacket(); };
+			PacketFactory[] packetHandlers = new PacketFactory[(int)ProxyPacketId.AuthorizationResult + 1];
+			packetHandlers[(int)ProxyPacketId.OrderBook] = delegate() { return new OrderBookPacket(); };
+			packetHandlers[(int)ProxyPacketId.ConfirmationRegisterInstrument] = delegate() { return new ConfirmationRegInstrPacket(); };
+			packetHandlers[(int)ProxyPacketId.ConfirmationDeregisterInstrument] = delegate() { return new ConfirmationDeregInstrPacket(); };
+			packetHandlers[(int)ProxyPacketId.PingProxyReply] = delegate() { return new PingReplyPacket(); };
+			packetHandlers[(int)ProxyPacketId.AuthorizationResult] = delegate() { return new AuthorizationResultPacket(); };
 
 			return packetHandlers;
 		}
