@@ -26,8 +26,8 @@ namespace SmartOrders.Domain
         /// </summary>
         public AdvancedOrdersConfig()
         {
-            string executableName = Environment.CurrentDirectory;
-            log.Debug("Current directory: " + executableName);
+            string currentDirectory = Environment.CurrentDirectory;
+            log.Debug("Current directory: " + currentDirectory);
             InitDefaultValues();
         }
 
@@ -168,23 +168,23 @@ namespace SmartOrders.Domain
         /// </summary>
         private XElement GetCloseOnParamOrder(CloseOnParamOrder closeOnParamOrder)
         {
-            var xOCO = new XElement("COP");
-            xOCO.Add(new XAttribute("id", closeOnParamOrder.ID));
-            xOCO.Add(new XAttribute("orderName", closeOnParamOrder.OrderName));
-            xOCO.Add(new XAttribute("activated", closeOnParamOrder.IsRunning));
-            xOCO.Add(new XAttribute("advancedOrderType", closeOnParamOrder.AdvancedOrderType));
+            var xCop = new XElement("COP");
+            xCop.Add(new XAttribute("id", closeOnParamOrder.ID));
+            xCop.Add(new XAttribute("orderName", closeOnParamOrder.OrderName));
+            xCop.Add(new XAttribute("activated", closeOnParamOrder.IsRunning));
+            xCop.Add(new XAttribute("advancedOrderType", closeOnParamOrder.AdvancedOrderType));
             if (closeOnParamOrder.CloseTime != null)
-                xOCO.Add(new
+                xCop.Add(new
                     XAttribute("closeTime", closeOnParamOrder.CloseTime.Value.Ticks));
             if (closeOnParamOrder.CloseAmount != null)
-                xOCO.Add(new
+                xCop.Add(new
                     XAttribute("closeAmount", closeOnParamOrder.CloseAmount.Value));
             if (closeOnParamOrder.AmountCondition != null)
-                xOCO.Add(new
+                xCop.Add(new
                     XAttribute("amountCondition", closeOnParamOrder.AmountCondition));
-            xOCO.Add(new XAttribute("closeAll", closeOnParamOrder.CloseAll));
-            xOCO.Add(new XAttribute("closeAllMarket", closeOnParamOrder.CloseAllMarket));
-            xOCO.Add(new XAttribute("closeAllPending", closeOnParamOrder.CloseAllPending));
+            xCop.Add(new XAttribute("closeAll", closeOnParamOrder.CloseAll));
+            xCop.Add(new XAttribute("closeAllMarket", closeOnParamOrder.CloseAllMarket));
+            xCop.Add(new XAttribute("closeAllPending", closeOnParamOrder.CloseAllPending));
             if (closeOnParamOrder.OrdersToClose != null && closeOnParamOrder.OrdersToClose.Any())
             {
                 var xOrdersToClose = new XElement("ordersToClose");
@@ -201,10 +201,10 @@ namespace SmartOrders.Domain
                     xOrdersToClose.Add(xOrderToClose);
                 }
 
-                xOCO.Add(xOrdersToClose);
+                xCop.Add(xOrdersToClose);
             }
 
-            return xOCO;
+            return xCop;
         }
         /// <summary>
         /// Generates XML element for an OCO order.
@@ -379,8 +379,8 @@ namespace SmartOrders.Domain
 
         private void SetConfigFileUri(int accountNumber, bool isDemo)
         {
-            string executableName = Environment.CurrentDirectory;
-            configFileUri = Path.Combine(executableName, $@"experts\files\advancedorders{accountNumber}{(isDemo ? "D" : "R")}.config");
+            string currentDirectory = Environment.CurrentDirectory;
+            configFileUri = Path.Combine(currentDirectory, $@"experts\files\advancedorders{accountNumber}{(isDemo ? "D" : "R")}.config");
         }
 
     }

@@ -115,13 +115,13 @@ namespace SmartOrders.Domain
 			if (!isRunning) return;
 			isRunning = false;
 
-			foreach (var b in chartOrders)
+			foreach (var ticketOrders in chartOrders)
 			{
-				foreach (var chartOrder in b.Value)
+				foreach (var chartOrder in ticketOrders.Value)
 				{
 					CloseChartOrder(chartOrder);
 				}
-				b.Value.Clear();
+				ticketOrders.Value.Clear();
 			}
 
 			if (timer != null)
@@ -143,9 +143,9 @@ namespace SmartOrders.Domain
 				Start();
 
 				log.Debug("Config updated");
-				foreach (var b in chartOrders)
+				foreach (var ticketOrders in chartOrders)
 				{
-					foreach (var chartOrder in b.Value)
+					foreach (var chartOrder in ticketOrders.Value)
 					{
 						chartOrder.Position.ReApplyStyles();
 					}
@@ -155,11 +155,9 @@ namespace SmartOrders.Domain
 
 		private void ChartingTick(object sender, EventArgs e)
 		{
-			foreach (var chartInfoP in chartInfoByHandle)
+			foreach (var chartInfo in chartInfoByHandle.Values)
 			{
-				var pair = chartInfoP.Value;
-
-				UpdateChartBoundaries(pair);
+				UpdateChartBoundaries(chartInfo);
 			}
 
 			foreach (var ordersPair in chartOrders)
@@ -294,16 +292,16 @@ namespace SmartOrders.Domain
 
 		private void CloseAllChartOrdersForChart(IntPtr chartHandle)
 		{
-			foreach (var b in chartOrders)
+			foreach (var ticketOrders in chartOrders)
 			{
-				foreach (var chartOrder in b.Value)
+				foreach (var chartOrder in ticketOrders.Value)
 				{
 					if (chartOrder.Chart.ChartHandle == chartHandle)
 					{
 						CloseChartOrder(chartOrder);
 					}
 				}
-				b.Value.RemoveAll(o => o.Chart.ChartHandle == chartHandle);
+				ticketOrders.Value.RemoveAll(o => o.Chart.ChartHandle == chartHandle);
 			}
 		}
 
@@ -432,7 +430,6 @@ namespace SmartOrders.Domain
 
 			foreach (var kv in this.chartInfoByHandle)
 			{
-				var chartHandle = kv.Key;
 				var chart = kv.Value;
 
 				if (chart.InstrumentName == order.Symbol)

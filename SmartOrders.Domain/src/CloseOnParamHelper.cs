@@ -131,11 +131,11 @@ namespace SmartOrders.Domain
                         var orders = ordersProvider.GetOrders();
                         for (var i = order.OrdersToClose.Count - 1; i >= 0; --i)
                         {
-                            var _order = order.OrdersToClose[i];
+                            var orderToClose = order.OrdersToClose[i];
                             // A ticket no longer among the provider's orders makes the order
                             // invalid; here the list is left untouched, unlike
                             // ValidateMeta4Orders.
-                            if (orders.FirstOrDefault(o => o.Order == _order.Order) == null) isValid = false;
+                            if (orders.FirstOrDefault(o => o.Order == orderToClose.Order) == null) isValid = false;
                         }
                         if (!isValid)
                             message = string.Format("Z \"{0}\" należy usunąć nieistniejące zlecenia", order.OrderName);
@@ -369,28 +369,26 @@ namespace SmartOrders.Domain
 
         public void OnCommandResult(CommandResults.CommandResult commandResult)
         {
-            var _commandResult = commandResult;
-
             // Returns true only for commands sent by this helper, and takes the id out of
             // closeCommands.
-            if (_commandResult.IsOwnerOfCommandAndDelete(closeCommands))
+            if (commandResult.IsOwnerOfCommandAndDelete(closeCommands))
             {
                 log.Debug(commandResult.ToString());
 
                 CloseOnParamOrder order = null;
-                if (commandToCOP.TryGetValue(_commandResult.CommandId, out order))
+                if (commandToCOP.TryGetValue(commandResult.CommandId, out order))
                 {
                     // Orders with tickets left are counted per ticket; the summary is sent once
                     // the success count reaches the number sent.
                     if (order.OrdersToClose.Count > 0)
                     {
-                        commandToCOP.Remove(_commandResult.CommandId);
+                        commandToCOP.Remove(commandResult.CommandId);
 
-                        var result = SendNotifyForOrder(_commandResult, order);
+                        var result = SendNotifyForOrder(commandResult, order);
 
                         if (result)
                         {
-                            var meta4Order = order.OrdersToClose.Where(o => o.Order == _commandResult.Ticket).FirstOrDefault();
+                            var meta4Order = order.OrdersToClose.Where(o => o.Order == commandResult.Ticket).FirstOrDefault();
                             if (meta4Order != null)
                             {
                                 orderExecutionCount[order.ID].Executed++;
@@ -401,20 +399,20 @@ namespace SmartOrders.Domain
                         if (orderExecutionCount[order.ID].IsFinished())
                         {
                             orderExecutionCount.Remove(order.ID);
-                            SendSummaryNotify(_commandResult, order);
+                            SendSummaryNotify(commandResult, order);
                         }
                     }
                     else
                     {
                         // Close-all replies whose order has no tickets summarise right away; other
                         // replies only give a per-result message.
-                        if (_commandResult.Type == CommandResults.CommandOrderResultType.CloseAllEnd || _commandResult.Type == CommandResults.CommandOrderResultType.DeleteAllEnd)
+                        if (commandResult.Type == CommandResults.CommandOrderResultType.CloseAllEnd || commandResult.Type == CommandResults.CommandOrderResultType.DeleteAllEnd)
                         {
-                            SendSummaryNotify(_commandResult, order);
+                            SendSummaryNotify(commandResult, order);
                         }
                         else
                         {
-                            SendNotifyForOrder(_commandResult, order);
+                            SendNotifyForOrder(commandResult, order);
                         }
                     }
                 }

@@ -82,9 +82,7 @@ namespace SmartOrders.Domain
 		{
 			// Reads the dictionary without taking the mutex, unlike the other members, and returns
 			// a copy of the keys at that moment.
-			List<string> instrumentNames = new List<string>(infoByName.Keys);
-
-			return instrumentNames;
+			return new List<string>(infoByName.Keys);
 		}
 
 		public void UpdateInfo(

@@ -122,8 +122,8 @@ namespace SmartOrders.Domain
 		/// </summary>
 		private void MoveNotificationWindows(NotifyWindowView notifyView, Screen screen)
 		{
-			var reduceX = notifyView.Height;
-			log.Debug("Moving other windows by " + reduceX.ToString());
+			var stepY = notifyView.Height;
+			log.Debug("Moving other windows by " + stepY.ToString());
 
 			foreach (var window in openedWindows)
 			{
@@ -135,16 +135,16 @@ namespace SmartOrders.Domain
 					// current Top; otherwise steps accumulate so quick successive notices stack
 					// without overlap.
 					if (window.TargetTop == 0)
-						window.TargetTop = window.Top + reduceX + 5;
+						window.TargetTop = window.Top + stepY + 5;
 					else
-						window.TargetTop += reduceX + 5;
+						window.TargetTop += stepY + 5;
 				}
 				else
 				{
 					if (window.TargetTop == 0)
-						window.TargetTop = window.Top - reduceX - 5;
+						window.TargetTop = window.Top - stepY - 5;
 					else
-						window.TargetTop -= reduceX + 5;
+						window.TargetTop -= stepY + 5;
 				}
 
 				var animation = new DoubleAnimation(window.Top, window.TargetTop, new Duration(TimeSpan.FromSeconds(0.5)));

@@ -169,7 +169,7 @@ namespace SmartOrders.Domain
 				od.TakeProfit,
 				SlTpUnit.Absolute,
 				comment,
-				938475520,
+				(int)MagicNumber.OneCancelsTheOther,
 				DateTime.MinValue,
 				true
 			);
@@ -402,9 +402,7 @@ namespace SmartOrders.Domain
 			OrderData od1 = new OrderData(ocoParameters.Instrument, 0, 0.1M, ask, 0, 0, PositionType.Long, PendingType.Limit);
 			OrderData od2 = new OrderData(ocoParameters.Instrument, 0, 0.1M, bid, 0, 0, PositionType.Short, PendingType.Limit);
 
-			OCO oco = new OCO(od1, od2) { OrderName = ocoParameters.Instrument, IsRunning = false, ID = id };
-
-			return oco;
+			return new OCO(od1, od2) { OrderName = ocoParameters.Instrument, IsRunning = false, ID = id };
 		}
 		#endregion
 
@@ -549,36 +547,33 @@ namespace SmartOrders.Domain
 			if(commandResult.Type != CommandOrderResultType.DeleteSingle && commandResult.Type != CommandOrderResultType.OpenPending)
 				return;
 
-			CommandResult cr = commandResult;
-
 			if(fullLog)
 			{
-				log.Debug(" OnCommandResult {0} - {1} {2} ", cr.CommandId, cr.Ticket, cr.Type);
+				log.Debug(" OnCommandResult {0} - {1} {2} ", commandResult.CommandId, commandResult.Ticket, commandResult.Type);
 				Log();
 			}
 
 
 			OcoState ocoState;
-			bool isOcoState = commandIdToState.TryGetValue(cr.CommandId, out ocoState);
+			bool isOcoState = commandIdToState.TryGetValue(commandResult.CommandId, out ocoState);
 
 			if(isOcoState)
 			{
-				switch(cr.Type)
+				switch(commandResult.Type)
 				{
 					case CommandOrderResultType.DeleteSingle:
-						HandleDeleteSingleCommand(cr, ocoState);
+						HandleDeleteSingleCommand(commandResult, ocoState);
 						break;
 					
 					case CommandOrderResultType.OpenPending:
-						HandleOpenPendingCommand(cr, ocoState);
+						HandleOpenPendingCommand(commandResult, ocoState);
 						break;
 				}
 			}
 		}
 		private void HandleDeleteSingleCommand(CommandResult commandResult, OcoState state)
 		{
-			CommandResult cr = commandResult;
-			OrderData od = state.Oco.GetOrderById(cr.Ticket);
+			OrderData od = state.Oco.GetOrderById(commandResult.Ticket);
 
 			if(od == null) return;
 
@@ -607,34 +602,33 @@ namespace SmartOrders.Domain
 
 			if(fullLog)
 			{
-				log.Debug("OnCommandResult - DELETE COMMAND FINISH {0} - {1} {2} ", cr.CommandId, cr.Ticket, cr.Type);
+				log.Debug("OnCommandResult - DELETE COMMAND FINISH {0} - {1} {2} ", commandResult.CommandId, commandResult.Ticket, commandResult.Type);
 				Log();
 			}
 		}
 		private void HandleOpenPendingCommand(CommandResult commandResult, OcoState state)
 		{
-			CommandResult cr = commandResult;
 			string title, message;
 			bool success;
 
-			InstrumentInfo info = instrumentProvider.TryGetInstrumentInfo(cr.InstrumentName);
+			InstrumentInfo info = instrumentProvider.TryGetInstrumentInfo(commandResult.InstrumentName);
 
 			// Without instrument info the result cannot be turned into text, so it is dropped and
 			// the leg stays unmarked.
 			if(info == null) return;
 
-			bool toBeContinued = cr.GetNotificationText(info, out title, out message, out success);
+			commandResult.GetNotificationText(info, out title, out message, out success);
 
 			if(success)
 			{
 				// The ticket is mapped to the shared state as soon as it is known. OnClosedOrder
 				// and OnModifyOrder find the pair only through this map.
-				orderIdToState[cr.Ticket] = state;
+				orderIdToState[commandResult.Ticket] = state;
 
 				// A result is matched to the first or second leg by its command ID. Both checks
 				// run, so a stray command ID sets neither leg.
-				if(state.CommandsIds.Item1 == cr.CommandId) state.Oco.FirstOrder.ID = cr.Ticket;
-				if(state.CommandsIds.Item2 == cr.CommandId) state.Oco.SecondOrder.ID = cr.Ticket;
+				if(state.CommandsIds.Item1 == commandResult.CommandId) state.Oco.FirstOrder.ID = commandResult.Ticket;
+				if(state.CommandsIds.Item2 == commandResult.CommandId) state.Oco.SecondOrder.ID = commandResult.Ticket;
 
 				if(state.OrdersFilled())
 				{
@@ -656,14 +650,14 @@ namespace SmartOrders.Domain
 
 			// The result is marked handled whether or not it succeeded. The failure cleanup below
 			// runs only once both legs have reported.
-			state.MarkPendingAsHandled(cr.CommandId);
+			state.MarkPendingAsHandled(commandResult.CommandId);
 
 			// Cleanup waits until both sends have answered, so that the leg that did succeed has a
 			// ticket that can be closed.
 			if(state.OpeningPendingsHasBeenHandled() && state.OpeningPendingsHasFailed)
 			{
 				OrderData canceledOrder = state.GetOrderToBeClosed();
-				OrderData failedOrder = state.Oco.GetOrderData(cr.Ticket);
+				OrderData failedOrder = state.Oco.GetOrderData(commandResult.Ticket);
 
 				if(canceledOrder != null)
 				{
@@ -689,11 +683,11 @@ namespace SmartOrders.Domain
 			log.Debug(state.ToString());
 
 			// Wypisanie komunikatu
-			log.Info("{0}, {1}, {2}.", cr.InstrumentName, title, message);
+			log.Info("{0}, {1}, {2}.", commandResult.InstrumentName, title, message);
 
 			if(fullLog)
 			{
-				log.Debug(" OnCommandResult - PLACE COMMAND FINISH {0} - {1} {2} ", cr.CommandId, cr.Ticket, cr.Type);
+				log.Debug(" OnCommandResult - PLACE COMMAND FINISH {0} - {1} {2} ", commandResult.CommandId, commandResult.Ticket, commandResult.Type);
 				Log();
 			}
 		}

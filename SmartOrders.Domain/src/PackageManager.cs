@@ -11,7 +11,7 @@ namespace SmartOrders.Domain
         private readonly string packagePath;
         private readonly string rootDirectory;
         private readonly string rootDataDirectory;
-        private const string PackageFile = "PackageInfo.xml";
+        private const string PackageInfoFileName = "PackageInfo.xml";
 
         public PackageManager(string packagePath, string rootDirectory, string rootDataDirectory)
         {
@@ -32,7 +32,7 @@ namespace SmartOrders.Domain
                 {
                     foreach (var entry in zip.Entries)
                     {
-                        if (entry.FullName.Equals(PackageFile, StringComparison.OrdinalIgnoreCase))
+                        if (entry.FullName.Equals(PackageInfoFileName, StringComparison.OrdinalIgnoreCase))
                         {
                             PackageInfo packageInfo = new PackageInfo(rootDirectory);
                             using (var stream = entry.Open())

@@ -264,18 +264,18 @@ namespace SmartOrders.Domain
             LiveUpdateSettings = new LiveUpdateSettings(updateInfoUri);
         }
 
-        private void LoadNewsSettings(XElement xNewsSettings, int currentVersion)
+        private void LoadNewsSettings(XElement xNewsSettings, int configVersion)
         {
             if (xNewsSettings == null) throw new ArgumentNullException("xNewsSettings");
 
             // Files older than version 5 carry no news address, so the address already in
             // NewsSettings, the default set by InitDefaultValues, is kept. Files older than
             // version 2 likewise keep the default channel mask.
-            string newsInfoUri = currentVersion < 5 ? NewsSettings.NewsInfoUri : (string)xNewsSettings.Attribute(ConfigConstants.NewsInfoUri);
+            string newsInfoUri = configVersion < 5 ? NewsSettings.NewsInfoUri : (string)xNewsSettings.Attribute(ConfigConstants.NewsInfoUri);
             // The stored value is the integer form of the flags enum, written by SaveNewsSettings;
             // a missing attribute makes the int conversion throw and the whole load falls into the
             // catch.
-            NewsChannelType newsChannels = currentVersion < 2 ? NewsSettings.Channels : (NewsChannelType)(int)xNewsSettings.Attribute(ConfigConstants.NewsChannels);
+            NewsChannelType newsChannels = configVersion < 2 ? NewsSettings.Channels : (NewsChannelType)(int)xNewsSettings.Attribute(ConfigConstants.NewsChannels);
 
             NewsSettings = new NewsSettings(newsInfoUri, newsChannels);
         }

@@ -22,13 +22,12 @@ namespace SmartOrders.Orders
 
         public OrderData? GetOrderById(int id)
         {
-            OrderData? od = null;
             // Dereferences both legs, so this requires FirstOrder and SecondOrder to be non-null.
             if (FirstOrder.ID == id)
                 return FirstOrder;
             if (SecondOrder.ID == id)
                 return SecondOrder;
-            return od;
+            return null;
         }
 
         /// <summary>

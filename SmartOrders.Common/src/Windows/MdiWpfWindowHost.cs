@@ -101,7 +101,7 @@ namespace SmartOrders.Windows
         /// Moves the MDI child by the requested offset, clamped between the origin and the parent's
         /// size minus the window size.
         /// </summary>
-        private void WindowMoveRequest(Vector obj)
+        private void WindowMoveRequest(Vector offset)
         {
             Structures.RECT clientRect = new Structures.RECT();
             User32.GetClientRect(parentWindow.Handle, ref clientRect);
@@ -114,8 +114,8 @@ namespace SmartOrders.Windows
             User32.ScreenToClient(User32.GetParent(parentWindow.Handle), ref P);
 
             // A move past the left or top edge snaps to zero.
-            int newX = (P.X + (int)obj.X) < 0 ? 0 : (int)(P.X + obj.X);
-            int newY = (int)(P.Y + obj.Y) < 0 ? 0 : (int)(P.Y + obj.Y);
+            int newX = (P.X + (int)offset.X) < 0 ? 0 : (int)(P.X + offset.X);
+            int newY = (int)(P.Y + offset.Y) < 0 ? 0 : (int)(P.Y + offset.Y);
 
             Structures.RECT parentRect = new Structures.RECT();
             IntPtr parent = User32.GetParent(parentWindow.Handle);
@@ -126,8 +126,8 @@ namespace SmartOrders.Windows
             int maxY = parentPosition.Height - windowPosition.Height;
             // Compared against the right and bottom limits after the zero clamp, so this bound
             // wins when both apply.
-            newX = (P.X + (int)obj.X) > maxX ? maxX : newX;
-            newY = (int)(P.Y + obj.Y) > maxY ? maxY : newY;
+            newX = (P.X + (int)offset.X) > maxX ? maxX : newX;
+            newY = (int)(P.Y + offset.Y) > maxY ? maxY : newY;
 
             // Client width and height are passed, so the window's outer size is not preserved
             // across the move.

@@ -51,35 +51,35 @@ namespace SmartOrders.Domain.Chart {
 			IWindowManager windowManager,
 			ChartUIInfo info
 		) {
-			int x = 0;
+			int offsetY = 0;
 			ChartOrder chartOrder = new ChartOrder();
 			chartOrder.ChartInfo = info;
 			chartOrder.CommandManager = commandManager;
 			chartOrder.InstrumentProvider = instrumentProvider;
 
 			chartOrder.OrderView = new PositionView(order, instrumentProvider, commandManager, config, windowConfig, windowManager);
-			x = (int)ChartUtils.GetPixelOffset(info, order.OpenPrice);
+			offsetY = (int)ChartUtils.GetPixelOffset(info, order.OpenPrice);
 			// The overlay widgets are 218 DPI-scaled pixels wide, while guide-line hosts are 3
 			// pixels wide until a drag widens them.
-			chartOrder.OrderHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(218), x, 0, 0, info.ChartHandle, chartOrder.OrderView) as PinnedWpfWindowHost;
-			chartOrder.OrderView.ToggleVisibility(ChartUtils.GetVisibility(info, x));
+			chartOrder.OrderHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(ChartUtils.XPixelOffset), offsetY, 0, 0, info.ChartHandle, chartOrder.OrderView) as PinnedWpfWindowHost;
+			chartOrder.OrderView.ToggleVisibility(ChartUtils.GetVisibility(info, offsetY));
 			
 			chartOrder.OrderLineView = new LineView(order, windowConfig, 3);
-			chartOrder.OrderLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, x, 0, 0, info.ChartHandle, chartOrder.OrderLineView) as PinnedWpfWindowHost;
+			chartOrder.OrderLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, offsetY, 0, 0, info.ChartHandle, chartOrder.OrderLineView) as PinnedWpfWindowHost;
 			
 			chartOrder.StopLossView = new LimitPositionView(LimitPositionViewType.SL, order, instrumentProvider, commandManager, config, windowConfig, windowManager);
-			x = (int)ChartUtils.GetPixelOffset(info, order.StopLoss);
-			chartOrder.StopLossHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(218), x, 0, 0, info.ChartHandle, chartOrder.StopLossView) as PinnedWpfWindowHost;
+			offsetY = (int)ChartUtils.GetPixelOffset(info, order.StopLoss);
+			chartOrder.StopLossHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(ChartUtils.XPixelOffset), offsetY, 0, 0, info.ChartHandle, chartOrder.StopLossView) as PinnedWpfWindowHost;
 			
 			chartOrder.StopLossLineView = new LineView(order, windowConfig, 3);
-			chartOrder.StopLossLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, x, 0, 0, info.ChartHandle, chartOrder.StopLossLineView) as PinnedWpfWindowHost;
+			chartOrder.StopLossLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, offsetY, 0, 0, info.ChartHandle, chartOrder.StopLossLineView) as PinnedWpfWindowHost;
 			
 			chartOrder.TakeProfitView = new LimitPositionView(LimitPositionViewType.TP, order, instrumentProvider, commandManager, config, windowConfig, windowManager);
-			x = (int)ChartUtils.GetPixelOffset(info, order.TakeProfit);
-			chartOrder.TakeProfitHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(218), x, 0, 0, info.ChartHandle, chartOrder.TakeProfitView) as PinnedWpfWindowHost;
+			offsetY = (int)ChartUtils.GetPixelOffset(info, order.TakeProfit);
+			chartOrder.TakeProfitHost = WindowHostBase.CreatePinWindow(info.InstrumentName, DpiHelper.ScaleX(ChartUtils.XPixelOffset), offsetY, 0, 0, info.ChartHandle, chartOrder.TakeProfitView) as PinnedWpfWindowHost;
 			
 			chartOrder.TakeProfitLineView = new LineView(order, windowConfig, 3);
-			chartOrder.TakeProfitLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, x, 0, 0, info.ChartHandle, chartOrder.TakeProfitLineView) as PinnedWpfWindowHost;
+			chartOrder.TakeProfitLineHost = WindowHostBase.CreatePinWindow(info.InstrumentName, 3, offsetY, 0, 0, info.ChartHandle, chartOrder.TakeProfitLineView) as PinnedWpfWindowHost;
 			
 			// Runs the limit placement rules once so a zero stop-loss or take-profit starts hidden
 			// instead of sitting at the offset computed for price zero.
@@ -154,7 +154,7 @@ namespace SmartOrders.Domain.Chart {
 					int offset = (int)GetOffsetForAnchoredLimit(orderOffset, view);
 					var visibility = ChartUtils.GetVisibility(ChartInfo, offset);
 					if(visibility == Visibility.Visible) {
-						host.MoveTo(DpiHelper.ScaleX(218), offset);
+						host.MoveTo(DpiHelper.ScaleX(ChartUtils.XPixelOffset), offset);
 						view.ToggleVisibility(true);
 					}
 					else {
@@ -170,7 +170,7 @@ namespace SmartOrders.Domain.Chart {
 				Visibility visibility = ChartUtils.GetVisibility(ChartInfo, offset);
 				// A hidden widget is not moved, only its visibility updated.
 				if(view.Visible) {
-					host.MoveTo(DpiHelper.ScaleX(218), offset);
+					host.MoveTo(DpiHelper.ScaleX(ChartUtils.XPixelOffset), offset);
 				}
 				view.ToggleVisibility(visibility);
 			}
@@ -249,11 +249,11 @@ namespace SmartOrders.Domain.Chart {
 			if(IsOrderView(view)) {
 				PrepareLineHostToDragging(OrderLineHost, OrderHost, OrderLineView);
 
-				TakeProfitHost.MoveTo(DpiHelper.ScaleX(218), (int)ChartUtils.GetPixelOffset(ChartInfo, TakeProfitView.Order.TakeProfit));
+				TakeProfitHost.MoveTo(DpiHelper.ScaleX(ChartUtils.XPixelOffset), (int)ChartUtils.GetPixelOffset(ChartInfo, TakeProfitView.Order.TakeProfit));
 				PrepareLineHostToDragging(TakeProfitLineHost, TakeProfitHost, TakeProfitLineView);
 				if(!TakeProfitView.Visible) TakeProfitLineView.ToggleVisibility(Visibility.Hidden);
 
-				StopLossHost.MoveTo(DpiHelper.ScaleX(218), (int)ChartUtils.GetPixelOffset(ChartInfo, StopLossView.Order.StopLoss));
+				StopLossHost.MoveTo(DpiHelper.ScaleX(ChartUtils.XPixelOffset), (int)ChartUtils.GetPixelOffset(ChartInfo, StopLossView.Order.StopLoss));
 				PrepareLineHostToDragging(StopLossLineHost, StopLossHost, StopLossLineView);
 				if(!StopLossView.Visible) StopLossLineView.ToggleVisibility(Visibility.Hidden);
 

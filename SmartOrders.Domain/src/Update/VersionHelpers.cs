@@ -20,8 +20,7 @@ namespace SmartOrders.Domain.Update
                 var terminalDirectory = GetTerminalDirectory();
                 if (!terminalDirectory.Exists) return null;
 
-                var dataDir = DiscoverMForexDirectory(terminalDirectory, originDirectory);
-                return dataDir;
+                return DiscoverMForexDirectory(terminalDirectory, originDirectory);
             }
             catch (Exception ex)
             {
@@ -38,9 +37,7 @@ namespace SmartOrders.Domain.Update
             var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // This is under the per-user roaming application data folder, for example
             // %APPDATA%\MetaQuotes\Terminal\.
-            var terminal = new DirectoryInfo(Path.Combine(appData, "MetaQuotes/Terminal/"));
-
-            return terminal;
+            return new DirectoryInfo(Path.Combine(appData, "MetaQuotes/Terminal/"));
         }
 
         private static string DiscoverMForexDirectory(DirectoryInfo terminalDirectory, string originDirectory)

@@ -38,7 +38,7 @@ namespace SmartOrders.Charting
             var bottom = info.MainChartRectangle.Bottom;
             
 	    // normal point to pixel offset
-            var ret = top + (bottom - top) * (1 - ((double)price - (double)info.PriceMin) / (double)(info.PriceMax - info.PriceMin));
+            var ret = top + (bottom - top) * (1 - (price - (double)info.PriceMin) / (double)(info.PriceMax - info.PriceMin));
             
 	    // correct the offset depending on position in relation to the middle -- start
             var middle = (double)((info.PriceMax + info.PriceMin) / 2);
