@@ -12,12 +12,12 @@ namespace SmartOrders.UI
 {
     class CloseOnParamConverter
     {
-        private readonly IOrdersProvider aosProvider;
+        private readonly IOrdersProvider ordersProvider;
         private static NLog.Logger log = LogManager.GetCurrentClassLogger();
 
-        public CloseOnParamConverter(IOrdersProvider aosProvider)
+        public CloseOnParamConverter(IOrdersProvider ordersProvider)
         {
-            this.aosProvider = aosProvider;
+            this.ordersProvider = ordersProvider;
         }
 
         public CloseOnParamOrder CreateAdvancedOrder(AdvancedOrderViewModel vm)
@@ -33,18 +33,18 @@ namespace SmartOrders.UI
         /// </summary>
         public CloseOnParamViewModel CreateAdvancedOrderViewModel(AdvancedOrder ao)
         {
-            var aoon = (CloseOnParamOrder)ao;
+            var closeOnParamOrder = (CloseOnParamOrder)ao;
 
             var ordersToClose = new ObservableCollection<CopOrderViewModel>();
-            if (aoon.OrdersToClose != null)
+            if (closeOnParamOrder.OrdersToClose != null)
             {
-                foreach(var mt4order in aoon.OrdersToClose)
+                foreach(var mt4order in closeOnParamOrder.OrdersToClose)
                 {
                     ordersToClose.Add(new CopOrderViewModel(mt4order));
                 }
             }
 
-            var vm = new CloseOnParamViewModel(aosProvider, aoon.AdvancedOrderType, ordersToClose);
+            var vm = new CloseOnParamViewModel(ordersProvider, closeOnParamOrder.AdvancedOrderType, ordersToClose);
 
             // Copying values into the view model marks it modified, so the flag and change
             // notification are reset afterwards to show a freshly loaded order as unchanged.
@@ -56,17 +56,17 @@ namespace SmartOrders.UI
 
         public void UpdateAdvancedOrder(AdvancedOrderViewModel vm, AdvancedOrder ao)
         {
-            var forder = (CloseOnParamViewModel)vm;
-            var NonConcreteOrder = (CloseOnParamOrder)ao;
+            var closeOnParamVm = (CloseOnParamViewModel)vm;
+            var targetOrder = (CloseOnParamOrder)ao;
 
             // Only one trigger is kept: CloseOnTime stores a time and clears amount and condition,
             // every other type does the reverse. With CloseAll set the explicit list of orders is
             // dropped.
-            var ao2 = new CloseOnParamOrder(forder.AdvancedOrderType, (vm.AdvancedOrderType != AdvancedOrderType.CloseOnTime) ? null : (DateTime?)forder.CloseTime,
-                        (vm.AdvancedOrderType == AdvancedOrderType.CloseOnTime) ? null : (decimal?) forder.CloseAmount,
-                        (vm.AdvancedOrderType == AdvancedOrderType.CloseOnTime) ? null : (OrderCondition?)forder.AmountCondition,
-                        forder.CloseAll, forder.CloseAllMarket, forder.CloseAllPending,
-                        forder.CloseAll ? null : forder.MT4OrdersToClose);
+            var ao2 = new CloseOnParamOrder(closeOnParamVm.AdvancedOrderType, (vm.AdvancedOrderType != AdvancedOrderType.CloseOnTime) ? null : (DateTime?)closeOnParamVm.CloseTime,
+                        (vm.AdvancedOrderType == AdvancedOrderType.CloseOnTime) ? null : (decimal?) closeOnParamVm.CloseAmount,
+                        (vm.AdvancedOrderType == AdvancedOrderType.CloseOnTime) ? null : (OrderCondition?)closeOnParamVm.AmountCondition,
+                        closeOnParamVm.CloseAll, closeOnParamVm.CloseAllMarket, closeOnParamVm.CloseAllPending,
+                        closeOnParamVm.CloseAll ? null : closeOnParamVm.MT4OrdersToClose);
             ao2.IsRunning = vm.IsRunning;
             ao2.IsModified = vm.IsModified;
             ao2.ID = vm.ID;
@@ -74,29 +74,29 @@ namespace SmartOrders.UI
 
             // The existing instance is overwritten in place so callers holding a reference to ao
             // see the new values.
-            NonConcreteOrder.DeepCopyFrom(ao2);
+            targetOrder.DeepCopyFrom(ao2);
         }
 
         public void UpdateAdvancedOrderViewModel(AdvancedOrder ao, AdvancedOrderViewModel vm)
         {
-            var vm2 = (CloseOnParamViewModel)vm;
-            var ao2 = (CloseOnParamOrder)ao;
+            var closeOnParamVm = (CloseOnParamViewModel)vm;
+            var closeOnParamOrder = (CloseOnParamOrder)ao;
 
-            vm2.ID = ao2.ID;
-            vm2.OrderShortName = ao2.OrderName;
-            vm2.IsRunning = ao2.IsRunning;
-            vm2.IsModified = ao2.IsModified;
-            vm.OrderFullName = ao2.AdvancedOrderType.GetLongDescription();
-            vm2.CloseAll = ao2.CloseAll;
-            vm2.CloseAllMarket = ao2.CloseAllMarket;
-            vm2.CloseAllPending = ao2.CloseAllPending;
+            closeOnParamVm.ID = closeOnParamOrder.ID;
+            closeOnParamVm.OrderShortName = closeOnParamOrder.OrderName;
+            closeOnParamVm.IsRunning = closeOnParamOrder.IsRunning;
+            closeOnParamVm.IsModified = closeOnParamOrder.IsModified;
+            vm.OrderFullName = closeOnParamOrder.AdvancedOrderType.GetLongDescription();
+            closeOnParamVm.CloseAll = closeOnParamOrder.CloseAll;
+            closeOnParamVm.CloseAllMarket = closeOnParamOrder.CloseAllMarket;
+            closeOnParamVm.CloseAllPending = closeOnParamOrder.CloseAllPending;
             // Missing values map to placeholders: DateTime.MinValue, 0 and OrderCondition.GreaterEqual,
             // since the view model fields are not nullable.
-            vm2.CloseTime = ao2.CloseTime.HasValue ? ao2.CloseTime.Value : DateTime.MinValue;
-            vm2.CloseAmount = ao2.CloseAmount.HasValue ? ao2.CloseAmount.Value : 0;
-            vm2.AmountCondition = ao2.AmountCondition.HasValue ? ao2.AmountCondition.Value : OrderCondition.GreaterEqual;
+            closeOnParamVm.CloseTime = closeOnParamOrder.CloseTime.HasValue ? closeOnParamOrder.CloseTime.Value : DateTime.MinValue;
+            closeOnParamVm.CloseAmount = closeOnParamOrder.CloseAmount.HasValue ? closeOnParamOrder.CloseAmount.Value : 0;
+            closeOnParamVm.AmountCondition = closeOnParamOrder.AmountCondition.HasValue ? closeOnParamOrder.AmountCondition.Value : OrderCondition.GreaterEqual;
             // Rebuilt on every update so the picker always lists every OrderCondition value.
-            vm2.AmountConditions = Enum.GetValues(typeof(OrderCondition)).Cast<OrderCondition>().ToList();
+            closeOnParamVm.AmountConditions = Enum.GetValues(typeof(OrderCondition)).Cast<OrderCondition>().ToList();
         }
     }
 }

@@ -130,9 +130,9 @@ namespace SmartOrders.UI
                     // 4.40.
                     return baseToUSDQuote.Mid * usdPLNQuote.Mid;
                 case CrossType.USDXXX:
-                    Quote EURUSDQuote = quoteAggregator.TryGetQuote("USD" + BaseCurrency);
+                    Quote usdToBaseQuote = quoteAggregator.TryGetQuote("USD" + BaseCurrency);
                     // Inverse cross. Example: USD/PLN 4.00 over USD/base 0.80 gives 5.00.
-                    return usdPLNQuote.Mid / EURUSDQuote.Mid;
+                    return usdPLNQuote.Mid / usdToBaseQuote.Mid;
             }
             return 0.0M;
         }

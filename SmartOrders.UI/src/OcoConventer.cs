@@ -84,7 +84,7 @@ namespace SmartOrders.UI
                         ((OcoViewModel)vm).SecondOrder.TakeProfit,
                         ((OcoViewModel)vm).SecondOrder.PositionType, 
                         ((OcoViewModel)vm).SecondOrder.PendingType);
-            var aonc = ((OCO)ao);
+            var oco = (OCO)ao;
 
             // A fresh OCO is built from both legs and then deep-copied into ao, so the caller's
             // instance is updated in place and keeps its identity.
@@ -94,7 +94,7 @@ namespace SmartOrders.UI
             ao2.ID = vm.ID;
             ao2.UserChangedOrderName = vm.UserChangedOrderName;
             ao2.OrderName = vm.OrderShortName;
-            ((AdvancedOrder)aonc).DeepCopyFrom(ao2);
+            oco.DeepCopyFrom(ao2);
         }
 
         /// <summary>
@@ -133,12 +133,12 @@ namespace SmartOrders.UI
         /// <summary>
         /// Without a quote the start values stay as they were and only a debug line is logged.
         /// </summary>
-        private void SetStartingValues(OcoSingleOrderViewModel ovm, string order)
+        private void SetStartingValues(OcoSingleOrderViewModel ovm, string instrumentName)
         {
-            var q = quoteAggregator.TryGetQuote(order);
+            var q = quoteAggregator.TryGetQuote(instrumentName);
             if (q == null)
             {
-                log.Debug("Failed to update order. No quotes for : " + order);
+                log.Debug("Failed to update order. No quotes for : " + instrumentName);
                 return;
             }
 

@@ -322,15 +322,15 @@ namespace SmartOrders.UI.ViewModels
 
                 // Reuses the manager's order with this ID, updating it from the row, or creates a
                 // new one from the row when the manager has none.
-                var newCtff = ordersManager.GetOrCreateOrder(aovm.ID,
+                var advancedOrder = ordersManager.GetOrCreateOrder(aovm.ID,
                     () => orderConventer.CreateAdvancedOrder(aovm),
                     o => orderConventer.UpdateAdvancedOrder(aovm, o));
                 // For an OCO order the management bar is disabled while the manager changes its
                 // state.
-                if (newCtff is OCO)
+                if (advancedOrder is OCO)
                     WeakReferenceMessenger.Default.Send(new AdvMgmtBarEnableMessage(false));
 
-                ordersManager.ActivateOrder(newCtff);
+                ordersManager.ActivateOrder(advancedOrder);
             }
             // The screen stays dirty while any row is modified or the list itself has changed.
             SendContentChanged(Orders.Where(o=>o.IsModified).Any()||modified);
@@ -339,9 +339,7 @@ namespace SmartOrders.UI.ViewModels
         /// <summary>
         /// Returns null for an out-of-range index so the callers can ignore a stale selection.
         /// </summary>
-        private AdvancedOrderViewModel? TryGetAdvancedOrderVM(int ordersIndex){
-            var index = (int)ordersIndex;
-
+        private AdvancedOrderViewModel? TryGetAdvancedOrderVM(int index){
             if (index >= 0 && index < orders.Count())
                 return orders[index];
             else
@@ -356,14 +354,14 @@ namespace SmartOrders.UI.ViewModels
             if (aovm != null && aovm.IsRunning){   
                 lastIndex = index;
                 
-                var ctff = ordersManager.TryGetOrder(aovm.ID);
+                var advancedOrder = ordersManager.TryGetOrder(aovm.ID);
                 // A running row is expected to always have a matching order in the manager.
-                Debug.Assert(ctff != null);
+                Debug.Assert(advancedOrder != null);
 
-                if (ctff is OCO)
+                if (advancedOrder is OCO)
                     WeakReferenceMessenger.Default.Send(new AdvMgmtBarEnableMessage(false));
 
-                ordersManager.PauseOrder(ctff);
+                ordersManager.PauseOrder(advancedOrder);
             }
         }
 
@@ -477,19 +475,19 @@ namespace SmartOrders.UI.ViewModels
         {
             log.Debug("Load Order has been called");
             var aovm = Orders.FirstOrDefault(vm => vm.ID == id);
-            var ctff = ordersManager.TryGetOrder(id);
+            var advancedOrder = ordersManager.TryGetOrder(id);
             
 
             // The row and the manager's order both have to exist; if either is missing, the
             // refresh is logged and skipped.
-            if (aovm == null || ctff == null) {
+            if (aovm == null || advancedOrder == null) {
                 log.Error("aovm or order is null. AOVM: {0}, AO: {1}", 
                     aovm == null? "null" : "not null",
-                    ctff == null? "null" : "not null");
+                    advancedOrder == null? "null" : "not null");
                 return;
             }
             foreach (var o in orders) log.Debug(o);
-            orderConventer.UpdateAdvancedOrderViewModel(ctff, aovm);
+            orderConventer.UpdateAdvancedOrderViewModel(advancedOrder, aovm);
             foreach (var o in orders) log.Debug(o);
             // Points listeners at the refreshed row so they can redraw it.
             var index = Orders.IndexOf(vm => vm.ID == aovm.ID);

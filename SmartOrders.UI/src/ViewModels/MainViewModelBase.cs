@@ -1445,10 +1445,10 @@ namespace SmartOrders.UI.ViewModels
             {
                 if (soConfig.InstrumentsSettings.TryGetValue(instrumentInfo.InstrumentName, out var instrumentSettings))
                 {
-                    domConverter = new DoMConverter((int)instrumentInfo.Digits, instrumentSettings.DisplayDoMVolume);
+                    domConverter = new DoMConverter(instrumentInfo.Digits, instrumentSettings.DisplayDoMVolume);
                 }
 
-                Digits = (int)instrumentInfo.Digits;
+                Digits = instrumentInfo.Digits;
                 InitCloseTypes();
                 DefaultCloseType = windowConfig.OrderSettings.CloseAction;
                 SetViewModelProperties();

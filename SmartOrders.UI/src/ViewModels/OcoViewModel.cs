@@ -104,12 +104,12 @@ namespace SmartOrders.UI.ViewModels
 		/// from the live quote. Missing quotes only log and return, leaving the leg unchanged, but
 		/// missing info or settings throw after the rate has already been overwritten.
 		/// </summary>
-		private void UpdateOrderViewModel(OcoSingleOrderViewModel ovm, string order)
+		private void UpdateOrderViewModel(OcoSingleOrderViewModel ovm, string instrumentName)
 		{
-			var quote = quoteAggregator.TryGetQuote(order);
+			var quote = quoteAggregator.TryGetQuote(instrumentName);
 			if (quote == null)
 			{
-				log.Debug("Failed to update order. No quotes for : "+order);
+				log.Debug("Failed to update order. No quotes for : "+instrumentName);
 				return;
 			}
 
@@ -132,14 +132,14 @@ namespace SmartOrders.UI.ViewModels
 				ovm.TakeProfitStartValue = quote.Ask;
 			}
 
-			var instrumentInfo = instrumentInfoProvider.TryGetInstrumentInfo(order);
+			var instrumentInfo = instrumentInfoProvider.TryGetInstrumentInfo(instrumentName);
 			InstrumentSettings instrumentSettings = null;
 			if (instrumentInfo == null)
 			{
 				log.Debug("instrumentInfo is null");
 				throw new ArgumentNullException("instrumentInfo");
 			}
-			if (!instrumentsSettings.TryGetValue(order, out instrumentSettings))
+			if (!instrumentsSettings.TryGetValue(instrumentName, out instrumentSettings))
 			{
 				log.Debug("instrumentsSettings is null");
 				throw new ArgumentNullException("instrumentsSettings");
@@ -153,15 +153,15 @@ namespace SmartOrders.UI.ViewModels
 			IsModified = true;
 		}
 
-		void OnFirstOrderInstrumentNameChanged(string order)
+		void OnFirstOrderInstrumentNameChanged(string instrumentName)
 		{
 			// The command fires with the selected name; the leg is only updated when it matches
 			// the leg's current instrument, so stale notifications are ignored.
-			if (FirstOrder.InstrumentName == order) UpdateOrderViewModel(firstOrder, order);
+			if (FirstOrder.InstrumentName == instrumentName) UpdateOrderViewModel(firstOrder, instrumentName);
 		}
-		void OnSecondOrderInstrumentNameChanged(string order)
+		void OnSecondOrderInstrumentNameChanged(string instrumentName)
 		{
-			if (SecondOrder.InstrumentName == order) UpdateOrderViewModel(secondOrder, order);
+			if (SecondOrder.InstrumentName == instrumentName) UpdateOrderViewModel(secondOrder, instrumentName);
 		}
 		public override string ToolTip
 		{
@@ -175,8 +175,7 @@ namespace SmartOrders.UI.ViewModels
 
 		public override string ToString()
 		{
-			var baseToString = String.Format("{0} : Is running {1} \n\tFirst order: {2} \n\tSecond order: {3}", OrderShortName, IsRunning, firstOrder.ToString() , secondOrder.ToString());
-			return baseToString;
+			return String.Format("{0} : Is running {1} \n\tFirst order: {2} \n\tSecond order: {3}", OrderShortName, IsRunning, firstOrder.ToString() , secondOrder.ToString());
 		}
 
 		void OnOrderShortNameChanged()

@@ -718,9 +718,7 @@ namespace SmartOrders.UI.ViewModels
             // this dialog.
             var newNewsSettings = new NewsSettings(newsSettings.NewsInfoUri, GetChannels());
 
-            var orderSettingsMessage = new SettingsSaveMessage(newOrderSettings, newChartingSettings, newNewsSettings);
-
-            WeakReferenceMessenger.Default.Send(orderSettingsMessage);
+            WeakReferenceMessenger.Default.Send(new SettingsSaveMessage(newOrderSettings, newChartingSettings, newNewsSettings));
         }
 
         protected void OnCancelCommand()
@@ -768,27 +766,27 @@ namespace SmartOrders.UI.ViewModels
         /// The argument is treated as a mutable IList of boxed decimals, typically the selected
         /// items, and it is emptied in the process.
         /// </summary>
-        public void OnRemoveOrderSize(Object SelectedItems)
+        public void OnRemoveOrderSize(Object selectedSizes)
         {
-            IList removedOrders = (IList)SelectedItems;
+            IList sizesToRemove = (IList)selectedSizes;
             // Sorting first makes index 0 a fixed element, so the size kept below is a predictable
             // one.
-            IListSorter.Sort(removedOrders);
+            IListSorter.Sort(sizesToRemove);
 
             // If every size is selected, one is dropped from the removal list so the collection
             // never becomes empty.
-            if (removedOrders.Count == orderSizes.Count)
+            if (sizesToRemove.Count == orderSizes.Count)
             {
-                removedOrders.RemoveAt(0);
+                sizesToRemove.RemoveAt(0);
             }
 
             // Each pass removes the first selected value from both lists, so the loop ends once
             // the selection is exhausted.
-            while (removedOrders.Count != 0)
+            while (sizesToRemove.Count != 0)
             {
-                decimal orderSize = (decimal)removedOrders[0];
+                decimal orderSize = (decimal)sizesToRemove[0];
                 OrderSizes.Remove(orderSize);
-                removedOrders.Remove(orderSize);
+                sizesToRemove.Remove(orderSize);
                 log.Debug(orderSize + " has been removed from orderSizes collection");
             }
 

@@ -142,7 +142,7 @@ namespace SmartOrders.UI.Views
         private void MeasureInstrumentName(TextBlock textBlock, string instrumentName)
         {
             var width = double.MaxValue;
-            var fontSize = (double)(textBlock.FontSize + 0.5);
+            var fontSize = textBlock.FontSize + 0.5;
 
             while (width > MaxInstrumentNameWidth)
             {

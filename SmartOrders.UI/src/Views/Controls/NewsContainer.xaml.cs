@@ -148,30 +148,30 @@ namespace SmartOrders.UI.Views.Controls
             // Mailbox mode leaves the size alone and raises no SizeChanged.
             if (layoutMode != LayoutMode.Mailbox)
             {
-                double cw = 0; //maximum width
-                double ch = 0; //maximum height
+                double maxWidth = 0; //maximum width
+                double maxHeight = 0; //maximum height
                 
                 foreach (var newsInfo in newsInfos)
                 {
-                    if (newsInfo.Width > cw)
-                        cw = newsInfo.Width;
+                    if (newsInfo.Width > maxWidth)
+                        maxWidth = newsInfo.Width;
 
-                    if (newsInfo.Height > ch)
-                        ch = newsInfo.Height;
+                    if (newsInfo.Height > maxHeight)
+                        maxHeight = newsInfo.Height;
                 }
 
                 // A zero or negative size on every item leaves that dimension as it was, but
                 // SizeChanged still reports the zero.
-                if (cw > 0)
-                    Width = cw;
+                if (maxWidth > 0)
+                    Width = maxWidth;
 
-                if (ch > 0)
-                    Height = ch;
+                if (maxHeight > 0)
+                    Height = maxHeight;
 
-                if (ch > 0)
-                    MaxHeight = ch;
+                if (maxHeight > 0)
+                    MaxHeight = maxHeight;
 
-                OnSizeChanged(cw, ch);
+                OnSizeChanged(maxWidth, maxHeight);
             }
         }
 

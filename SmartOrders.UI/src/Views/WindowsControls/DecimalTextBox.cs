@@ -14,7 +14,7 @@ public class DecimalTextBox : WatermarkTextBox
 {
     private const string Minus = "-";
     private const string Dot = ".";
-    private const string Point = ",";
+    private const string Comma = ",";
 
     public static readonly DependencyProperty DefaultValueProperty = DependencyProperty.Register(
         "DefaultValue", typeof(decimal), typeof(DecimalTextBox), new PropertyMetadata(default(decimal)));
@@ -116,7 +116,7 @@ public class DecimalTextBox : WatermarkTextBox
 
     private static bool TryParse(string text, out decimal value)
     {
-        return decimal.TryParse(text.Replace(Point, Dot), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
+        return decimal.TryParse(text.Replace(Comma, Dot), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
             CultureInfo.InvariantCulture, out value);
     }
 
@@ -140,7 +140,7 @@ public class DecimalTextBox : WatermarkTextBox
 
         if (TryParse(Text, out var value))
         {
-            var separator = Text.Replace(Point, Dot).IndexOf(Dot, StringComparison.Ordinal);
+            var separator = Text.Replace(Comma, Dot).IndexOf(Dot, StringComparison.Ordinal);
             if ((NonNegative && value < decimal.Zero) ||
                 (separator >= 0 && Text.Length - separator - 1 > FractionPlaces))
             {

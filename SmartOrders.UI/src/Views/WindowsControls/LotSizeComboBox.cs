@@ -27,7 +27,7 @@ public class LotSizeComboBox : MtwComboBox
         "FractionPlaces", typeof(int), typeof(LotSizeComboBox), new PropertyMetadata(2, OnFractionPlaces));
 
     private const string Dot = ".";
-    private const string Point = ",";
+    private const string Comma = ",";
     private const string Zero = "0";
 
     private Regex valueRegex;
@@ -125,7 +125,7 @@ public class LotSizeComboBox : MtwComboBox
         }
 
         // Handle text like: text 12 text | caretPosition after 12
-        if (IsDotOrPoint(e.Text) && thisTextBox.SelectionStart == thisTextBox.Text.Length)
+        if (IsDotOrComma(e.Text) && thisTextBox.SelectionStart == thisTextBox.Text.Length)
         {
             for (int i = 0; i < FractionPlaces; i++) resultString += Zero;
         }
@@ -207,7 +207,7 @@ public class LotSizeComboBox : MtwComboBox
         thisTextBox.Text = RemoveSuperfluousChars(thisTextBox.Text);
         if (IsTextAdded(e) &&
             (thisTextBox.Text.EndsWith(Dot)
-            || thisTextBox.Text.EndsWith(Point))
+            || thisTextBox.Text.EndsWith(Comma))
             )
         {
             // Needed otherwise it is only ".25" cause 0 is trimed
@@ -250,7 +250,7 @@ public class LotSizeComboBox : MtwComboBox
     private void SetLotSizeValid()
     {
         // A failed parse leaves 0, so unparsable text reports an invalid lot size.
-        decimal.TryParse(Text.Replace(Point, Dot), NumberStyles.Any, CultureInfo.InvariantCulture, out var lotSizeValue);
+        decimal.TryParse(Text.Replace(Comma, Dot), NumberStyles.Any, CultureInfo.InvariantCulture, out var lotSizeValue);
         LotSizeValue = lotSizeValue;
         SetValue(IsLotSizeValidProperty, lotSizeValue > decimal.Zero); 
     }
@@ -259,7 +259,7 @@ public class LotSizeComboBox : MtwComboBox
     {
         // Unparsable text parses to 0 and so passes the maximum check. The regex check is what
         // rejects it.
-        decimal.TryParse(text.Replace(Point, Dot), NumberStyles.Any, CultureInfo.InvariantCulture, out var result);
+        decimal.TryParse(text.Replace(Comma, Dot), NumberStyles.Any, CultureInfo.InvariantCulture, out var result);
         if (result > MaxValue)
         {
             return false;
@@ -276,9 +276,9 @@ public class LotSizeComboBox : MtwComboBox
             return args.Changes.First().AddedLength > 0;
         return false;
     }
-    private static bool IsDotOrPoint(string inputString)
+    private static bool IsDotOrComma(string inputString)
     {
-        return inputString.Equals(Dot) || inputString.Equals(Point);
+        return inputString.Equals(Dot) || inputString.Equals(Comma);
     }
     private string RemoveSuperfluousChars(string text)
     {
@@ -305,7 +305,7 @@ public class LotSizeComboBox : MtwComboBox
             return;
         // Skips rewriting the text when it already parses to the new value, so the user's
         // formatting is kept, e.g. "1.50" stays as typed and is not changed to "1.5".
-        if (decimal.TryParse(lotSizeComboBox.Text.Replace(Point, Dot), NumberStyles.Any, CultureInfo.InvariantCulture,
+        if (decimal.TryParse(lotSizeComboBox.Text.Replace(Comma, Dot), NumberStyles.Any, CultureInfo.InvariantCulture,
                 out var comboPrice) &&
             comboPrice == (decimal) ea.NewValue) return;
         source.SetValue(TextProperty, source.GetValue(LotSizeValueProperty).ToString());

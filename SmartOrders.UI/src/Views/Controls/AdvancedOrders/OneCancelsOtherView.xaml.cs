@@ -45,7 +45,7 @@ namespace SmartOrders.UI.Views.Controls.AdvancedOrders
         /// Wired to the first combo box in XAML. SelectedItem may be null when the selection is
         /// cleared, and that null reaches the command.
         /// </summary>
-        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void FirstOrderInstrument_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             OcoViewModel viewModel = DataContext as OcoViewModel;
             ComboBox senderComboBox = sender as ComboBox;
@@ -58,7 +58,7 @@ namespace SmartOrders.UI.Views.Controls.AdvancedOrders
         /// <summary>
         /// Wired to the second combo box; same null rule as the first.
         /// </summary>
-        private void ComboBox_SelectionChanged_1(object sender, SelectionChangedEventArgs e)
+        private void SecondOrderInstrument_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             OcoViewModel viewModel = DataContext as OcoViewModel;
             ComboBox senderComboBox = sender as ComboBox;
