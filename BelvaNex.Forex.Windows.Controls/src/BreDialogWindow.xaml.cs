@@ -64,10 +64,10 @@ namespace BelvaNex.Forex.Windows.Controls
             List<BreDialogBoxButtonAttribute> buttons = new List<BreDialogBoxButtonAttribute>();
             foreach (object o in attr)
             {
-                BreDialogBoxButtonAttribute ess = o as BreDialogBoxButtonAttribute;
-                if (ess != null)
+                BreDialogBoxButtonAttribute buttonAttribute = o as BreDialogBoxButtonAttribute;
+                if (buttonAttribute != null)
                 {
-                    buttons.Add(ess);
+                    buttons.Add(buttonAttribute);
                 }
             }
             // OrderBy is stable, so buttons with the same Index keep their attribute order.

@@ -115,9 +115,8 @@ namespace BelvaNex.Forex.Windows.Controls
 
         void RasieSliderMovedEvent()
         {
-            var args = new RoutedEventArgs(BreRangeSlider.SliderMovedEvent);
+            RaiseEvent(new RoutedEventArgs(BreRangeSlider.SliderMovedEvent));
            
-          RaiseEvent(args);
            
             
         }

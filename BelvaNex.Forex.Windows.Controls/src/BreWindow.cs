@@ -425,7 +425,7 @@ namespace BelvaNex.Forex.Windows.Controls
             // button column.
             Grid.SetRow(windowContent, 1);
             Grid.SetColumnSpan(windowContent, 2);
-            titleBarGrid.Children.Add((UIElement)Content);
+            titleBarGrid.Children.Add(windowContent);
             Content = titleBarGrid;
         }
 

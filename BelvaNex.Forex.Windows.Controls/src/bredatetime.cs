@@ -392,12 +392,10 @@ namespace BelvaNex.Forex.Windows.Controls
         private void BreDateTimeTextBoxValueChanged(BreDateTimeTextBox source, int newValue)
         {
             // Update Day maxValue based on Month and Year
-            var @this = source as BreDateTimeTextBox;
             // Only Month and Year can change how long the month is. Lowering Day's maximum below
             // the current day resets Day to 1 through MaxValueChangedCallback.
-            if (@this != null)
-                if(@this.Equals(this.Month) || @this.Equals(this.Year))
-                    this.Day.MaxValue = DateTime.DaysInMonth(this.Year.Value, this.Month.Value);
+            if (source != null && (source.Equals(this.Month) || source.Equals(this.Year)))
+                this.Day.MaxValue = DateTime.DaysInMonth(this.Year.Value, this.Month.Value);
 
             this.SetDateTimeValue();
         }

@@ -44,7 +44,6 @@ namespace SmartOrders.SmartUpdate.Config
 
         private void LoadConfig()
         {
-            var path = this.configFileUri;
             if (!File.Exists(this.configFileUri))
             {
                 log.Error("Could not find SO config file {0}", this.configFileUri);
@@ -53,7 +52,7 @@ namespace SmartOrders.SmartUpdate.Config
             InitDefaultValues();
             try
             {
-                var xConfig = XDocument.Load(path);
+                var xConfig = XDocument.Load(this.configFileUri);
                 var xRoot = xConfig.Element(ConfigConstants.Config);
                 var currentVersion = (int)xRoot.Attribute(ConfigConstants.Version);
 
