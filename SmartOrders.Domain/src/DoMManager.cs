@@ -46,11 +46,17 @@ namespace SmartOrders.Domain {
                  }, null);
         }
 
-        private void SubscribeAllInstruments() {
-            List<KeyValuePair<string, int>> snapshot;
+        /// <summary>
+        /// A copy taken under the mutex, so a reconnect can walk it while other callers subscribe
+        /// or unsubscribe.
+        /// </summary>
+        private List<KeyValuePair<string, int>> GetSubscribedInstrumentsSnapshot() {
             lock(mutex)
-                snapshot = new List<KeyValuePair<string, int>>(subscribedInstruments);
-            foreach(KeyValuePair<string, int> kvp in snapshot) {
+                return new List<KeyValuePair<string, int>>(subscribedInstruments);
+        }
+
+        private void SubscribeAllInstruments() {
+            foreach(KeyValuePair<string, int> kvp in GetSubscribedInstrumentsSnapshot()) {
                 var instrumentPacket = new DoM.ProxyBridge.Data.RegistrationInstrumentPacket(
                     InstrumentConverter.ConvertFromMT4Format(kvp.Key));
 
@@ -61,10 +67,7 @@ namespace SmartOrders.Domain {
         }
 
         private void UnsubscribeAllInstruments() {
-            List<KeyValuePair<string, int>> snapshot;
-            lock(mutex)
-                snapshot = new List<KeyValuePair<string, int>>(subscribedInstruments);
-            foreach(KeyValuePair<string, int> kvp in snapshot) {
+            foreach(KeyValuePair<string, int> kvp in GetSubscribedInstrumentsSnapshot()) {
                 instrumentProvider.UnsubsribedDoMInstrument(kvp.Key, true);
             }
         }

@@ -80,10 +80,14 @@ public partial class DecimalUpDown
         // FractionPlaces 5, a requested 7 or -7 becomes -5, which is a step of 0.00001. The
         // requested value stays in tempStepPosition so it can be applied again when FractionPlaces
         // changes.
-        var sp = Math.Abs(decimalUpDown.tempStepPosition.Value) > decimalUpDown.FractionPlaces
-            ? -1 * decimalUpDown.FractionPlaces
-            : decimalUpDown.tempStepPosition.Value;
-        decimalUpDown.StepPosition = sp;
+        decimalUpDown.ApplyTempStepPosition();
+    }
+
+    private void ApplyTempStepPosition()
+    {
+        StepPosition = Math.Abs(tempStepPosition.Value) > FractionPlaces
+            ? -1 * FractionPlaces
+            : tempStepPosition.Value;
     }
 
     private static void ValuePropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs ea)
@@ -118,10 +122,7 @@ public partial class DecimalUpDown
         var val = (int)ea.NewValue;
         decimalUpDown.decimalTextBox.FractionPlaces = val;
         // Need to reset all values, because otherwise it can happen that number grows and user can not make it smaller
-        if (decimalUpDown.tempStepPosition.HasValue)
-            decimalUpDown.StepPosition = Math.Abs(decimalUpDown.tempStepPosition.Value) > val
-                ? -1 * val
-                : decimalUpDown.tempStepPosition.Value;
+        if (decimalUpDown.tempStepPosition.HasValue) decimalUpDown.ApplyTempStepPosition();
         if (decimalUpDown.Value != decimal.Zero) decimalUpDown.decimalTextBox.SetFormattedDecimalValue(decimalUpDown.Value);
     }
 
