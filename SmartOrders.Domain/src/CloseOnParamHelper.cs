@@ -39,7 +39,7 @@ namespace SmartOrders.Domain
 
         /// <summary>
         /// Only filled for orders that close chosen tickets: how many close commands went out and
-        /// how many of them succeeded.
+        /// how many of them have been answered.
         /// </summary>
         private Dictionary<long, OrderExecution> orderExecutionCount;
         /// <summary>
@@ -60,8 +60,8 @@ namespace SmartOrders.Domain
 
             public bool IsFinished()
             {
-                // With 3 tickets sent and 3 successes, Executed is 3 and the run is finished; a
-                // failed ticket is never counted here.
+                // With 3 tickets sent and 3 replies, failed ones included, Executed is 3 and the
+                // run is finished.
                 return Executed >= ExecutionCount;
             }
         }
@@ -122,9 +122,8 @@ namespace SmartOrders.Domain
                     }
                 }
 
-                // This holds unless all three close-all flags are set, so a close-all order with
-                // no tickets reaches this check too.
-                if (!order.CloseAll || !order.CloseAllMarket || !order.CloseAllPending)
+                // Only an order that closes chosen tickets has its tickets checked.
+                if (!order.CloseAll && !order.CloseAllMarket && !order.CloseAllPending)
                 {
                     if (order.OrdersToClose.Any())
                     {
@@ -378,20 +377,20 @@ namespace SmartOrders.Domain
                 CloseOnParamOrder order = null;
                 if (commandToCOP.TryGetValue(commandResult.CommandId, out order))
                 {
-                    // Orders with tickets left are counted per ticket; the summary is sent once
-                    // the success count reaches the number sent.
+                    // Orders with tickets left are counted per reply; the summary is sent once
+                    // every command sent has been answered, failed ones included.
                     if (order.OrdersToClose.Count > 0)
                     {
                         commandToCOP.Remove(commandResult.CommandId);
 
                         var result = SendNotifyForOrder(commandResult, order);
+                        orderExecutionCount[order.ID].Executed++;
 
                         if (result)
                         {
                             var meta4Order = order.OrdersToClose.Where(o => o.Order == commandResult.Ticket).FirstOrDefault();
                             if (meta4Order != null)
                             {
-                                orderExecutionCount[order.ID].Executed++;
                                 order.OrdersToClose.Remove(meta4Order);
                             }
                         }

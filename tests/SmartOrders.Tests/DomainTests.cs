@@ -267,8 +267,21 @@ namespace SmartOrders.Tests
             orders.UpdateOrders("EURUSD", new[] { Order(7, OrderCommand.Buy, profit: -50m) });
             orders.UpdateFinished();
             instruments.UpdateAggregation("EURUSD", 0.1m, -50m, -50m, 1m, 1m, 1.1m, 1000m);
-            Assert.Equal(7, commands.TryGetCloseOrderCommand("EURUSD").Order);
+            var close = commands.TryGetCloseOrderCommand("EURUSD");
+            Assert.Equal(7, close.Order);
             Assert.False(onEquity.IsRunning || onResult.IsRunning);
+            // A ticket that fails to close still ends the run, with a summary that counts the error.
+            commands.ReportOrderResult(close.CommandId, CommandOrderResultType.CloseSingle, "EURUSD", CommandOrderResult.Error, "", 7, new double[16]);
+            var summary = messages.Received.OfType<Messages.WindowMessage>().Last();
+            Assert.Equal(("Podsumowanie", NotifyIcon.Warning), (summary.Caption, summary.NotifyIcon));
+
+            // A close-all order is started whatever tickets it still lists.
+            var closeAllMarket = (CloseOnParamOrder)manager.MakeOrder(new AdvancedOrderParameters(AdvancedOrderType.CloseOnResult));
+            closeAllMarket.DeepCopyFrom(new CloseOnParamOrder(AdvancedOrderType.CloseOnResult, null, -500m, OrderCondition.LesserEqual, false, true, false,
+                new List<Meta4Order> { Order(99, OrderCommand.Buy) }) { ID = 3 });
+            manager.SetOrders(new List<AdvancedOrder> { closeAllMarket });
+            manager.ActivateOrder(closeAllMarket);
+            Assert.True(closeAllMarket.IsRunning);
         }
 
         private class Observer : IObserver<Messages.Message>
