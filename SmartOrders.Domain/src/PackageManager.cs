@@ -39,8 +39,7 @@ namespace SmartOrders.Domain
                             using (var reader = new StreamReader(stream))
                             {
 
-                                packageInfo.LoadInfo(XDocument.Load(reader));
-                                return packageInfo;
+                                return packageInfo.LoadInfo(XDocument.Load(reader)) ? packageInfo : null;
                             }
                         }
                     }
@@ -78,6 +77,7 @@ namespace SmartOrders.Domain
                                                            f.AbsolutePath == null))
                         {
                             var fullPath = ResolveEntryPath(rootDirectory, entry.FullName);
+                            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
                             entry.ExtractToFile(fullPath, true);
                         }
                         if (isDirectory == false &&
@@ -86,6 +86,7 @@ namespace SmartOrders.Domain
                                                            f.AbsolutePath != null))
                         {
                             var fullPath = ResolveEntryPath(rootDataDirectory.Trim('\\'), entry.FullName);
+                            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
                             entry.ExtractToFile(fullPath, true);
                         }
                     }

@@ -129,13 +129,15 @@ namespace SmartOrders.Tests
             {
                 Write(@"src/PackageInfo.xml", "<package><smartUpdate name=\"SmartUpdate.exe\" relativePath=\"\" action=\"None\"/><files>" +
                     "<file name=\"SmartOrders.dll\" relativePath=\"\" action=\"Add\"/><file name=\"hello.txt\" relativePath=\"\" action=\"Add\"/>" +
-                    "<file name=\"SmartOrders.ex4\" absolutePath=\"$APP_DATA_ROOT$\\MQL4\\Experts\" action=\"Add\"/></files></package>"),
+                    "<file name=\"SmartOrders.ex4\" absolutePath=\"$APP_DATA_ROOT$\\MQL4\\Experts\" action=\"Add\"/>" +
+                    "<file name=\"SmartOrders.mqh\" absolutePath=\"$APP_DATA_ROOT$\\MQL4\\Include\" action=\"Add\"/></files></package>"),
                 Write(@"src/SmartOrders.dll", "new dll"), Write(@"src/bin/hello.txt", "hello"), Write(@"src/MQL4/Experts/SmartOrders.ex4", "new ex4"),
+                Write(@"src/MQL4/Include/SmartOrders.mqh", "new mqh"),
             }.ToList(), package, source));
 
             var packageManager = new PackageManager(package, rootDirectory, dataDirectory);
             var info = packageManager.GetPackageInfo();
-            Assert.Equal(new[] { "SmartOrders.dll", "hello.txt", "SmartOrders.ex4" }, info.Files.Select(f => f.Name));
+            Assert.Equal(new[] { "SmartOrders.dll", "hello.txt", "SmartOrders.ex4", "SmartOrders.mqh" }, info.Files.Select(f => f.Name));
             Assert.Equal(rootDirectory, info.Files[0].RelativePath);
 
             var backup = Path.Combine(temp, "package_backup.zip");
@@ -155,9 +157,21 @@ namespace SmartOrders.Tests
             Assert.Equal("new dll", File.ReadAllText(dll));
             Assert.Equal("hello", File.ReadAllText(Path.Combine(rootDirectory, "hello.txt")));
             Assert.Equal("new ex4", File.ReadAllText(ex4));
+            // A data file whose folder is not there yet gets the folder; the plug-in's copy does the same.
+            Assert.Equal("new mqh", File.ReadAllText(Path.Combine(dataDirectory, "MQL4", "Include", "SmartOrders.mqh")));
+            Directory.Delete(Path.Combine(dataDirectory, "MQL4", "Include"), true);
+            var pluginPackageManager = new SmartOrders.Domain.PackageManager(package, rootDirectory, dataDirectory);
+            Assert.True(pluginPackageManager.Extract(pluginPackageManager.GetPackageInfo()));
+            Assert.Equal("new mqh", File.ReadAllText(Path.Combine(dataDirectory, "MQL4", "Include", "SmartOrders.mqh")));
 
             Assert.False(PackageManager.CreateZip(new[] { dll }.ToList(), backup, rootDirectory));
             Assert.Null(new PackageManager(Path.Combine(temp, "missing.zip"), rootDirectory, dataDirectory).GetPackageInfo());
+            // A package info that cannot be read whole is no package info.
+            var broken = Path.Combine(temp, "broken.zip");
+            Assert.True(PackageManager.CreateZip(new[] { Write(@"src2/PackageInfo.xml", "<package><smartUpdate name=\"SmartUpdate.exe\" relativePath=\"\" action=\"None\"/><files>" +
+                "<file name=\"SmartOrders.dll\" relativePath=\"\" action=\"Add\"/><file name=\"hello.txt\" relativePath=\"\" action=\"Replace\"/></files></package>") }.ToList(), broken, Path.Combine(temp, "src2")));
+            Assert.Null(new PackageManager(broken, rootDirectory, dataDirectory).GetPackageInfo());
+            Assert.Null(new SmartOrders.Domain.PackageManager(broken, rootDirectory, dataDirectory).GetPackageInfo());
         }
 
         [Fact]

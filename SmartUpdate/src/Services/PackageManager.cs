@@ -62,9 +62,7 @@ namespace SmartOrders.SmartUpdate.Services
                             using (Stream stream = entry.Open())
                             using (StreamReader reader = new StreamReader(stream))
                             {
-                                packageInfo.LoadInfo(XDocument.Load(reader));
-
-                                return packageInfo;
+                                return packageInfo.LoadInfo(XDocument.Load(reader)) ? packageInfo : null;
                             }
                         }
                     }
@@ -109,6 +107,7 @@ namespace SmartOrders.SmartUpdate.Services
                         {
                             PackageFile file = packageInfo.Files.First(f => f.Name == Path.GetFileName(entry.FullName) && f.Action == FileAction.Add && f.RelativePath != null && f.AbsolutePath == null);
                             string destinationPath = GetDestinationPath(rootDirectory, Path.Combine(rootDirectory, file.RelativePath, Path.GetFileName(entry.FullName)));
+                            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                             entry.ExtractToFile(destinationPath, true);
                         }
 
@@ -117,6 +116,7 @@ namespace SmartOrders.SmartUpdate.Services
                         {
                             var dataDirectory = rootDataDirectory.Trim('\\');
                             var destinationPath = GetDestinationPath(dataDirectory, Path.Combine(dataDirectory, entry.FullName));
+                            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                             entry.ExtractToFile(destinationPath, true);
                         }
                     }
