@@ -104,6 +104,28 @@ namespace SmartOrders.Tests
         }
 
         [Fact]
+        public void CheckDotnet8ReportsTheRuntimeFoundInAnyOfTheThreeLocations()
+        {
+            // A cmd.exe stand-in on PATH for this machine: the x86 folder has no dotnet, the 64-bit one lists the runtimes.
+            var bin = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "bin")).FullName;
+            var cmd = Path.Combine(bin, "cmd.exe");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+            try
+            {
+                File.WriteAllText(cmd, "#!/bin/sh\ncase \"$*\" in *'Files\\dotnet'*) echo 'Microsoft.NETCore.App 8.0.11';; esac\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + cmd).WaitForExit();
+                Assert.Equal(0, Bridge.CheckDotnet8());
+                File.WriteAllText(cmd, "#!/bin/sh\necho 'Microsoft.NETCore.App 6.0.36'\n");
+                Assert.Equal(1, Bridge.CheckDotnet8());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
         public void CallsBeforeInitializeReportThatTheBridgeIsNotInitialized()
         {
             Assert.Equal(-128, Bridge.SubscribeInstrument("EURUSD"));
