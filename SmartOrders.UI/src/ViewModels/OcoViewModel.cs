@@ -101,8 +101,8 @@ namespace SmartOrders.UI.ViewModels
 		}
 		/// <summary>
 		/// Resets a leg for a newly chosen instrument: SL and TP go to zero and the rate is seeded
-		/// from the live quote. Missing quotes only log and return, leaving the leg unchanged, but
-		/// missing info or settings throw after the rate has already been overwritten.
+		/// from the live quote. Missing quotes, info or settings only log and return, leaving the
+		/// leg unchanged.
 		/// </summary>
 		private void UpdateOrderViewModel(OcoSingleOrderViewModel ovm, string instrumentName)
 		{
@@ -110,6 +110,19 @@ namespace SmartOrders.UI.ViewModels
 			if (quote == null)
 			{
 				log.Debug("Failed to update order. No quotes for : "+instrumentName);
+				return;
+			}
+
+			var instrumentInfo = instrumentInfoProvider.TryGetInstrumentInfo(instrumentName);
+			InstrumentSettings instrumentSettings = null;
+			if (instrumentInfo == null)
+			{
+				log.Debug("instrumentInfo is null");
+				return;
+			}
+			if (!instrumentsSettings.TryGetValue(instrumentName, out instrumentSettings))
+			{
+				log.Debug("instrumentsSettings is null");
 				return;
 			}
 
@@ -130,19 +143,6 @@ namespace SmartOrders.UI.ViewModels
 				ovm.Rate = quote.Bid;
 				ovm.StopLossStartValue = quote.Ask;
 				ovm.TakeProfitStartValue = quote.Ask;
-			}
-
-			var instrumentInfo = instrumentInfoProvider.TryGetInstrumentInfo(instrumentName);
-			InstrumentSettings instrumentSettings = null;
-			if (instrumentInfo == null)
-			{
-				log.Debug("instrumentInfo is null");
-				throw new ArgumentNullException("instrumentInfo");
-			}
-			if (!instrumentsSettings.TryGetValue(instrumentName, out instrumentSettings))
-			{
-				log.Debug("instrumentsSettings is null");
-				throw new ArgumentNullException("instrumentsSettings");
 			}
 
 			// Rebuilt here so an automatic name follows the instrument choice; a name the user
