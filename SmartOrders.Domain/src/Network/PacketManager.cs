@@ -134,13 +134,12 @@ namespace SmartOrders.Domain.Network
 			receiverDispose = client.Subscribe(new PacketReader(GetPacketHandlers(), DataReceived, DataSent, Disconnected));
 			client.StartReceiving();
 			log.Debug("Initializing from thread: " + Thread.CurrentThread.ManagedThreadId.ToString());
+			// Set before Authorize is sent, so the authorization reply always finds it.
+			SubscribeAllInstruments = subscribeAllInstruments;
 			Authorize();
 			// Pings begin at once and repeat every 15 seconds, even before authorization is
 			// confirmed.
 			pingTimer = new Timer(PingProxyCallback, null, 0, 15000);
-
-			// Set after Authorize is sent, so a fast authorization reply could find it still null.
-			SubscribeAllInstruments = subscribeAllInstruments;
 		}
 
 		private void Authorize()
