@@ -185,12 +185,10 @@ public class IntegerTextBox : WatermarkTextBox
             {
                 Value = null;
             }
-            else
+            else if (int.TryParse(Text, out var value))
             {
-                // The text already passed int.TryParse in ValidateIntValue, so this conversion
-                // does not throw. A lone "-" never reaches here, because it passes validation and
-                // is then parsed anyway only when it is a valid int.
-                Value = Convert.ToInt32(Text);
+                // A lone "-" leaves Value as it was until a number follows.
+                Value = value;
             }
         }
     }
