@@ -38,14 +38,16 @@ namespace BelvaNex.Forex.Network
             connectedClients = new List<TcpClient>();
         }
 
+        /// <summary>
+        /// Clients are kept in connectedClients alone: nothing takes them from the base class's
+        /// queue here, so they are not put there.
+        /// </summary>
         protected override void OnClientConnected(TcpClient client)
         {
             lock(clientListMutex) {
                 client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 connectedClients.Add(client);
             }
-
-            base.OnClientConnected(client);
         }
 
         public void Broadcast(byte[] packet)
