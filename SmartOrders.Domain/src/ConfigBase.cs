@@ -59,7 +59,7 @@ namespace SmartOrders.Domain
         }
         /// <summary>
         /// Ensures that the directory for the configuration file exists.
-        /// If it does not exist, it creates it with full control for EVERYONE.
+        /// If it does not exist, it creates it with full control for the current user.
         /// </summary>
         private void EnsureDirectory()
         {
@@ -70,17 +70,16 @@ namespace SmartOrders.Domain
                 if (!Directory.Exists(directory))
                 {
                     log.Debug("Creating directory " + directory);
-                    // Create a SecurityIdentifier for everyone (WorldSid).
-                    SecurityIdentifier identifier = new SecurityIdentifier
-                    (WellKnownSidType.WorldSid, null);
-                    // Create a DirectorySecurity object to set access rules.
-                    DirectorySecurity directorySecurity = new DirectorySecurity();
-                    // Add an access rule granting full control to everyone.
-                    directorySecurity.AddAccessRule(new FileSystemAccessRule(identifier,
-                        FileSystemRights.FullControl, AccessControlType.Allow));
-                    // Create the directory with the specified security.
+                    // Create the directory, then give it the specified security.
                     DirectoryInfo directoryInfo = new DirectoryInfo(directory);
                     directoryInfo.Create();
+                    // The SecurityIdentifier of the current user.
+                    SecurityIdentifier identifier = WindowsIdentity.GetCurrent().User;
+                    // Create a DirectorySecurity object to set access rules.
+                    DirectorySecurity directorySecurity = new DirectorySecurity();
+                    // Add an access rule granting full control to the current user.
+                    directorySecurity.AddAccessRule(new FileSystemAccessRule(identifier,
+                        FileSystemRights.FullControl, AccessControlType.Allow));
                     directoryInfo.SetAccessControl(directorySecurity);
                 }
             }
